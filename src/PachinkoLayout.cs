@@ -1,0 +1,5 @@
+public class PachinkoLayout
+{
+    public string name;
+    public int[] targets;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+
+public class StoreItemConfig
+{
+    public string productId;
+    public ProductType productType;
+    public int amount;
+    public string title;
+    public string badgeText;
+}
