@@ -1,0 +1,4 @@
+public enum AbilityType {
+	ExtraHit,
+	Shield
+}

@@ -1,0 +1,9 @@
+public enum BuffType {
+	AttackRatingIncrement,
+	RouletteMultiplier,
+	XpMultiplier,
+	StealBonus,
+	DefensiveBonus,
+	DefenseRatingNoDecay,
+	GoldBalanceMultiplier
+}

@@ -1,0 +1,5 @@
+public enum CreatureSuitName {
+	Red,
+	Pirate,
+	Ninja
+}

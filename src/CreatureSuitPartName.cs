@@ -1,0 +1,6 @@
+public enum CreatureSuitPartName {
+	Body,
+	Hands,
+	Head,
+	Legs
+}

@@ -1,0 +1,4 @@
+public enum DisappearAnimationType {
+	NONE,
+	ScaleDown
+}

@@ -1,0 +1,8 @@
+public enum IslandName {
+	CandyLand,
+	PirateCove,
+	SpookyVille,
+	Castle,
+	Lunar,
+	Circus
+}

@@ -1,0 +1,5 @@
+public enum OnboardingUserAction {
+	None,
+	Click,
+	Button
+}

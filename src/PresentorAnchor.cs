@@ -1,0 +1,4 @@
+public enum PresentorAnchor {
+	Left,
+	Right
+}

@@ -1,0 +1,8 @@
+public enum ResourceType {
+	Gold,
+	Energy,
+	Gems,
+	Spins,
+	XP,
+	Shield
+}

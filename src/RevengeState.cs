@@ -1,0 +1,7 @@
+public enum RevengeState {
+	None,
+	Init,
+	Active,
+	Succeeded,
+	Failed
+}

@@ -1,0 +1,8 @@
+public enum ScreenType {
+	IslandView,
+	TargetSelect,
+	Raid,
+	Roulette,
+	Collection,
+	Pachinko
+}

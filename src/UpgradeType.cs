@@ -1,0 +1,5 @@
+public enum UpgradeType {
+	StealBonus,
+	DefensiveBonus,
+	RouletteMultiplier
+}

@@ -1,0 +1,6 @@
+public enum ZoneType {
+	Attack,
+	Defense,
+	GoldProduction,
+	HQ
+}
