@@ -28,7 +28,7 @@ public class AbilityUnlockedPopup : MonoBehaviour {
 		HOTween.To(transform, 0.3f, new TweenParms().Prop("localScale", Vector3.one).Ease(EaseType.EaseOutBack, 0.5f));
 		
 		AbilityItem abilityItem = ((GameObject)Instantiate(Resources.Load("UI/AbilityItem"))).GetComponent<AbilityItem>();
-		abilityItem.Init(abilityType);
+		abilityItem.Init(abilityType, null);
 		
 		abilityItem.transform.parent = transform;
 		abilityItem.transform.localScale = Vector3.one * 1.1f;

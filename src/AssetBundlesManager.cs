@@ -195,7 +195,7 @@ public class AssetBundlesManager : MonoBehaviour
 				}
 			},
 			null,
-			ErrorPopup.Show);
+			error => ErrorMessage.Display("Download failed", error));
 	}
 	
 	private IEnumerator DownloadWWW(string url, string toFilename)

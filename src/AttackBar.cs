@@ -2,6 +2,8 @@ using Holoville.HOTween;
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
+using LoopType = DG.Tweening.LoopType;
+using Tweener = DG.Tweening.Tweener;
 using System;
 
 public class AttackSlot {

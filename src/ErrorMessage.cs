@@ -71,13 +71,10 @@ public class ErrorMessage : MonoBehaviour
             errorMessage.DismissButtonText = dismissButtonText;
         }
 
-        // This line reads UIManager.Instance before the null check below, so Display needs a
-        // UIManager present.
-        errorMessageGameObject.transform.parent = UIManager.Instance.transform;
-
-
+        // Without a UIManager (the boot scene) the popup stands alone.
         if (UIManager.Instance != null)
         {
+            errorMessageGameObject.transform.parent = UIManager.Instance.transform;
             UIManager.Instance.PushPopup(errorMessageGameObject, true, errorMessage.Dismiss);
         }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
-using MiniJSON;
 using Boomlagoon.JSON;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Boomlagoon.JSON;
 using System;
-using TransformerStrings;
 
 public class GameConfig
 {

@@ -117,7 +117,7 @@ public class GameManager : MonoBehaviour {
   private void GoToIslandView() {
     GameObject islandObj = new GameObject("IslandViewManager");
     islandView = islandObj.AddComponent<IslandViewManager>();
-    islandView.Init(UserState.CurrentPlayer);
+    islandView.Init(UserState.CurrentPlayer, true);
     islandView.Show(true, true, 0.5f);
   }
 

@@ -22,7 +22,7 @@ public class IslandCompletePopup : MonoBehaviour {
 		transform.localScale = Vector3.zero;
 		transform.DOScale(Vector3.one, 1f).SetEase(Ease.OutElastic, 0.15f, 0.6f);
 
-		UIManager.Instance.PushPopup(gameObject);
+		UIManager.Instance.PushPopup(gameObject, true);
 
 		// create particle system
 		ps = (Instantiate (Resources.Load("Particles/ConfettiPS") as GameObject) as GameObject).GetComponent<ParticleSystem>();

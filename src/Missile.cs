@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Plugins;
 
 /// <summary>
 /// Revenge strike animation. Hit fires on impact and Done fires `speed` seconds after that.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Boomlagoon.JSON;
@@ -11,6 +12,10 @@ using System.Linq;
 /// </summary>
 public class NetworkManager : Singleton<NetworkManager> {
 	private const string SERVER_URL = "http://game-server.example/";
+	private const string BACKUP_ROOT_URL = "http://game-server-backup.example/";
+
+	// Downloads that fail are tried once more from the backup root.
+	public bool useBackupRootURL = false;
 
 	private float lastRequestTimestamp;
 	private List<NetworkRequestInfo> pendingRequests = new List<NetworkRequestInfo>();
@@ -419,6 +424,29 @@ public class NetworkManager : Singleton<NetworkManager> {
 				responseJson.Add("reason", NetworkRequestFailureReason.CONNECTION_TIMEOUT);
 				info.gameCallback(new NetworkResponse(responseJson));
 			}
+		}
+	}
+
+	/// <summary>
+	/// Downloads url; on failure, when useBackupRootURL is set, onRetry is told and the same path is
+	/// downloaded from the backup root. onError gets the error of the last try.
+	/// </summary>
+	public void SmartDownload(string url, Action<WWW> onComplete, Action onRetry, Action<string> onError){
+		StartCoroutine(Download(url, onComplete, onRetry, onError, useBackupRootURL));
+	}
+
+	private IEnumerator Download(string url, Action<WWW> onComplete, Action onRetry, Action<string> onError, bool retry){
+		WWW www = new WWW(url);
+		yield return www;
+		if (string.IsNullOrEmpty(www.error)){
+			onComplete(www);
+		} else if (retry){
+			if (onRetry != null){
+				onRetry();
+			}
+			yield return Download(BACKUP_ROOT_URL + new Uri(url).PathAndQuery.TrimStart('/'), onComplete, onRetry, onError, false);
+		} else if (onError != null){
+			onError(www.error);
 		}
 	}
 

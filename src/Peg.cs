@@ -3,6 +3,7 @@ using Holoville.HOTween;
 using System.Collections.Generic;
 using System;
 using DG.Tweening;
+using LoopType = DG.Tweening.LoopType;
 
 /// <summary>
 /// Peg in the pachinko board; a peg is a bumper (bounces and never breaks), a gem (collected once,

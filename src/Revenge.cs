@@ -6,7 +6,6 @@ using Holoville.HOTween.Core;
 using Holoville.HOTween.Core.Easing;
 using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
-using GameOpsOps;
 
 /// <summary>
 /// Drives one revenge attempt: builds the panel, target and missile, reports the result to the

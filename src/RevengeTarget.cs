@@ -4,7 +4,6 @@ using Holoville.HOTween.Core;
 using Holoville.HOTween.Core.Easing;
 using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
-using GameOpsOps;
 
 /// <summary>
 /// The aiming game. A physics crosshair is pulled toward a wandering spaceship. A tap, or the

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
+using Spine.Unity;
 
 /// <summary>
 /// Session-start prompt naming who stole gold, offering to chase them or discard;
@@ -84,7 +85,7 @@ public class SessionStartStolenItem : MonoBehaviour {
 		GameOpsUtils.ReportEvent("skip_revenge");
 
 		Utils.TweenButtonClicked(discardButton.transform);
-		NetworkManager.Instance.DiscardEventsSinceLastSession();
+		NetworkManager.Instance.DiscardEventsSinceLastSession(null);
 
 		// Cleared locally as well as on the server so the prompt is not shown again this session.
 		UserState.CurrentPlayer.eventsSinceLastSession = null;

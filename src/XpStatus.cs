@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using FacebookMiniJSON;
 using Holoville.HOTween;
 using Boomlagoon.JSON;
 
@@ -65,7 +64,7 @@ public partial class XpStatus : MonoBehaviour {
 	{
 		//If there is a pending level up, let the star be clicked
 
-		if(pendingLevelUp && GameManager.Instance.currentScreen == GameManager.Screen.Home)
+		if(pendingLevelUp && GameManager.Instance.currentScreen == ScreenType.IslandView)
 		{
 			// Cleared before the network call so a second tap cannot send a second claim while the
 			// first is in flight.
@@ -164,7 +163,7 @@ public partial class XpStatus : MonoBehaviour {
 		// later, and only on the Home screen.
 		Utils.DelayedCall(transform, levelUpAnimationDuration + 2.2f + rewardCount * 1.5f, () =>
       	{
-			if(GameManager.Instance.currentScreen == GameManager.Screen.Home)
+			if(GameManager.Instance.currentScreen == ScreenType.IslandView)
 			{
 				GameManager.Instance.islandView.islandManager.creature.Nod();
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using FacebookMiniJSON;
 using Boomlagoon.JSON;
 using DG.Tweening;
 

@@ -1,4 +1,4 @@
-// Stand-in for the GameOps SDK: attribution events are logged; the billing bridge (GameOpsExtras)
+// Stand-in for the GameOps SDK: analytics and attribution events are logged; the billing bridge (GameOpsExtras)
 // is a store with no payment behind it: it lists the products asked for from its own catalogue and
 // answers every purchase unpaid (the failure event). Only a test's own call (AnswerPaid) makes it
 // answer paid.
@@ -7,6 +7,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public static class GameOps {
+	public static void ReportEvent(string eventName, Dictionary<string, object> parameters) {
+		Debug.Log("Analytics event " + eventName + " " + string.Join(", ", System.Linq.Enumerable.Select(parameters, p => p.Key + "=" + p.Value)));
+	}
+
 	public static void ReportAppsFlyerEvent(string eventName, string value) { Debug.Log("AppsFlyer event " + eventName + " " + value); }
 }
 

@@ -51,6 +51,9 @@ namespace UnityEngine {
 
 		internal static List<GameObject> SceneObjects() { return objects.Where(g => !g.destroyed).ToList(); }
 
+		// For the host: the scene's active objects, in the order they were made.
+		public static List<GameObject> ActiveObjects() { return objects.Where(g => g.activeInHierarchy).ToList(); }
+
 		internal static void Track(Component c) {
 			if (c is MonoBehaviour) tracked.Add(c);
 		}

@@ -177,17 +177,21 @@ namespace UnityEngine {
 
 		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 
+		// One asked for in a placeholder's children is made up on a child named after its type.
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) {
 			T[] all = Found<T>(includeInactive);
-			if (all.Length > 0) return all[0];
-			return (T)(object)MakeUp(typeof(T));
+			if (all.Length > 0 || !placeholder || Serialization.Concrete(typeof(T)) == null) return all.Length > 0 ? all[0] : default(T);
+			return (T)(object)transform.Find(typeof(T).Name).gameObject.MakeUp(typeof(T));
 		}
 
+		// Only the engine's and the libraries' own kinds are made up here (a text mesh for a
+		// badge, a collider to switch off): whether the game's own behaviours are there is the
+		// game's question.
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) {
 			T[] all = Found<T>(includeInactive);
-			if (all.Length == 0 && MakeUp(typeof(T)) != null) all = Found<T>(true);
+			if (all.Length == 0 && typeof(T).Assembly == typeof(GameObject).Assembly && MakeUp(typeof(T)) != null) all = Found<T>(true);
 			return all;
 		}
 
@@ -287,6 +291,8 @@ namespace UnityEngine {
 		const int MaxDepth = 6;
 		static Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
 		static Dictionary<Module, HashSet<int>> assigned = new Dictionary<Module, HashSet<int>>();
+		static HashSet<string> givenNames = new HashSet<string>();
+		static int assembliesSeen;
 
 		internal static FieldInfo[] Fields(Type type) {
 			FieldInfo[] result;
@@ -329,21 +335,42 @@ namespace UnityEngine {
 
 		// Whether any method (not a constructor) of the field's assembly stores into it.
 		static bool Assigned(FieldInfo f) {
-			Module m = f.Module;
-			HashSet<int> set;
-			if (!assigned.TryGetValue(m, out set)) {
-				set = new HashSet<int>();
-				foreach (Type t in m.GetTypes()) {
-					foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-						byte[] il = mi.GetMethodBody() == null ? null : mi.GetMethodBody().GetILAsByteArray();
-						for (int i = 0; il != null && i + 4 < il.Length; i++) {
-							if (il[i] == 0x7D) set.Add(BitConverter.ToInt32(il, i + 1)); // stfld token
+			Scan(f.Module);
+			return assigned[f.Module].Contains(f.MetadataToken);
+		}
+
+		// Whether the game's code names an object so (obj.name = "Badge").
+		internal static bool GivenName(string name) {
+			Assembly[] loaded = AppDomain.CurrentDomain.GetAssemblies();
+			if (loaded.Length != assembliesSeen) {
+				assembliesSeen = loaded.Length;
+				foreach (Assembly a in loaded) {
+					if (a.GetReferencedAssemblies().Any(r => r.Name == typeof(Object).Assembly.GetName().Name)) Scan(a.ManifestModule);
+				}
+			}
+			return givenNames.Contains(name);
+		}
+
+		// Reads the code of a module once: the fields it stores into (stfld) and the names it
+		// gives objects (ldstr followed by a call of Object.name's setter).
+		static void Scan(Module m) {
+			if (assigned.ContainsKey(m)) return;
+			HashSet<int> set = new HashSet<int>();
+			MethodInfo setName = typeof(Object).GetProperty("name").GetSetMethod();
+			foreach (Type t in m.GetTypes()) {
+				foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					byte[] il = mi.GetMethodBody() == null ? null : mi.GetMethodBody().GetILAsByteArray();
+					for (int i = 0; il != null && i + 4 < il.Length; i++) {
+						if (il[i] == 0x7D) set.Add(BitConverter.ToInt32(il, i + 1));
+						if (il[i] != 0x72 || i + 9 >= il.Length || (il[i + 5] != 0x6F && il[i + 5] != 0x28)) continue;
+						try {
+							if (m.ResolveMethod(BitConverter.ToInt32(il, i + 6)) == setName) givenNames.Add(m.ResolveString(BitConverter.ToInt32(il, i + 1)));
+						} catch (ArgumentException) {
 						}
 					}
 				}
-				assigned[m] = set;
 			}
-			return set.Contains(f.MetadataToken);
+			assigned[m] = set;
 		}
 
 		// An abstract type is made up as its first concrete kind (Renderer as MeshRenderer).

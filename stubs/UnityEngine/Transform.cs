@@ -65,12 +65,13 @@ namespace UnityEngine {
 		public void Translate(Vector3 v) { position += rotation * v; }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
-		// A child by name or path; under a placeholder a missing child is made up.
+		// A child by name or path; under a placeholder a missing child is made up, unless the game
+		// itself gives objects that name (those it makes at run time, such as a badge).
 		public Transform Find(string path) {
 			Transform t = this;
 			foreach (string part in path.Split('/')) {
 				Transform next = t.children.Find(c => c.name == part);
-				if (next == null && t.gameObject.placeholder) {
+				if (next == null && t.gameObject.placeholder && !Serialization.GivenName(part)) {
 					GameObject child = new GameObject(part, t, false);
 					child.placeholderDepth = t.gameObject.placeholderDepth + 1;
 					if (t.gameObject.inScene) child.Enter();

@@ -1,0 +1,76 @@
+// The host's part: starts the engine stand-in on the boot scene and feeds it a player's input from
+// stdin, one command a line (see README.md): tap PATH, type PATH TEXT, swipe up|down|left|right,
+// mouse down X | mouse up, wait SECONDS, pause SECONDS, show. It ends at the end of input.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+public static class Program {
+	// The game's two scenes, each with its one object.
+	public static void RegisterScenes() {
+		Engine.RegisterScene("boot", () => new GameObject("BootManager").AddComponent<BootManager>());
+		Engine.RegisterScene("Planet", () => new GameObject("PlanetSceneLoader").AddComponent<PlanetSceneLoader>());
+	}
+
+	public static void Main() {
+		RegisterScenes();
+		Application.LoadLevel("boot");
+		Engine.Frame();
+
+		string line;
+		while ((line = Console.ReadLine()) != null) {
+			string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#")) continue;
+			Console.WriteLine("> " + line.Trim());
+			switch (words[0]) {
+				case "tap":
+					GameObject item = Find(line.Trim().Substring(4));
+					tk2dUIItem button = item == null ? null : item.GetComponents<tk2dUIItem>().FirstOrDefault();
+					if (button == null || !button.Tap()) Console.WriteLine("(nothing to tap there)");
+					break;
+				case "type":
+					tk2dUITextInput input = Find(words[1]) == null ? null : Find(words[1]).GetComponents<tk2dUITextInput>().FirstOrDefault();
+					if (input != null) input.Text = words.Length > 2 ? words[2] : "";
+					else Console.WriteLine("(no text input there)");
+					break;
+				case "swipe":
+					SwipeRecognizer.Raise((FingerGestures.SwipeDirection)Enum.Parse(typeof(FingerGestures.SwipeDirection), words[1], true));
+					break;
+				case "mouse":
+					bool down = words[1] == "down";
+					Input.SetMouse(down, down ? new Vector3(float.Parse(words[2], CultureInfo.InvariantCulture), Screen.height * 0.8f) : Input.mousePosition);
+					break;
+				case "wait":
+					Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+					break;
+				case "pause":
+					Engine.Pause(float.Parse(words[1], CultureInfo.InvariantCulture));
+					break;
+				case "show":
+					foreach (GameObject go in Engine.ActiveObjects()) {
+						string text = Label(go);
+						Console.WriteLine(PathOf(go) + (text == null ? "" : "  \"" + text.Replace("\n", "\\n") + "\""));
+					}
+					break;
+				default:
+					Console.WriteLine("(unknown command)");
+					break;
+			}
+		}
+	}
+
+	static string PathOf(GameObject go) {
+		return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+	}
+
+	static GameObject Find(string path) {
+		return Engine.ActiveObjects().FirstOrDefault(go => PathOf(go) == path);
+	}
+
+	static string Label(GameObject go) {
+		if (go.GetComponents<BasicTextLabel>().Length > 0) return go.GetComponents<BasicTextLabel>()[0].FrontText.text;
+		if (go.GetComponents<tk2dTextMesh>().Length > 0) return go.GetComponents<tk2dTextMesh>()[0].text;
+		return null;
+	}
+}
