@@ -430,10 +430,10 @@ public class UIManager : MonoBehaviour
         {
             foreach (GameObject popupGO in popups)
             {
-                Collider[] colls
+                Collider[] popupColls
                             = popupGO.GetComponentsInChildren<Collider>(true);
 
-                foreach (Collider coll in colls)
+                foreach (Collider coll in popupColls)
                 {
                     coll.enabled = false;
                 }

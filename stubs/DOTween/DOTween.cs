@@ -282,7 +282,10 @@ namespace DG.Tweening {
 	public static class DOTween {
 		static List<Tween> active = new List<Tween>();
 
-		static DOTween() { Engine.Tick += (scaled, unscaled) => Tween.Step(active, scaled, unscaled); }
+		static DOTween() {
+			Engine.Tick += (scaled, unscaled) => Tween.Step(active, scaled, unscaled);
+			Engine.Cleared += active.Clear;
+		}
 
 		internal static T Add<T>(T t) where T : Tween {
 			t.list = active;

@@ -169,7 +169,10 @@ namespace Holoville.HOTween {
 	public static class HOTween {
 		static List<DG.Tweening.Tween> active = new List<DG.Tweening.Tween>();
 
-		static HOTween() { Engine.Tick += (scaled, unscaled) => DG.Tweening.Tween.Step(active, scaled, unscaled); }
+		static HOTween() {
+			Engine.Tick += (scaled, unscaled) => DG.Tweening.Tween.Step(active, scaled, unscaled);
+			Engine.Cleared += active.Clear;
+		}
 
 		internal static void Add(DG.Tweening.Tween t) {
 			t.list = active;

@@ -35,6 +35,8 @@ namespace UnityEngine {
 
 		// Tween libraries advance here, after the Updates: (scaled, unscaled) seconds of the frame.
 		internal static event Action<float, float> Tick;
+		// Raised by Reset: libraries drop what they were running.
+		internal static event Action Cleared;
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
@@ -220,6 +222,7 @@ namespace UnityEngine {
 			timeScale = 1;
 			ErrorCount = 0;
 			PlayerPrefs.DeleteAll();
+			if (Cleared != null) Cleared();
 		}
 
 		class Routine {
