@@ -48,15 +48,21 @@ public static class Program {
 					Engine.Pause(float.Parse(words[1], CultureInfo.InvariantCulture));
 					break;
 				case "show":
-					foreach (GameObject go in Engine.ActiveObjects()) {
-						string text = Label(go);
-						Console.WriteLine(PathOf(go) + (text == null ? "" : "  \"" + text.Replace("\n", "\\n") + "\""));
-					}
+					foreach (GameObject go in Engine.ActiveObjects().Where(g => g.transform.parent == null)) Show(go);
 					break;
 				default:
 					Console.WriteLine("(unknown command)");
 					break;
 			}
+		}
+	}
+
+	// The object and its active children, depth first.
+	static void Show(GameObject go) {
+		string text = Label(go);
+		Console.WriteLine(PathOf(go) + (text == null ? "" : "  \"" + text.Replace("\n", "\\n") + "\""));
+		for (int i = 0; i < go.transform.childCount; i++) {
+			if (go.transform.GetChild(i).gameObject.activeSelf) Show(go.transform.GetChild(i).gameObject);
 		}
 	}
 

@@ -291,7 +291,7 @@ namespace UnityEngine {
 		const int MaxDepth = 6;
 		static Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
 		static Dictionary<Module, HashSet<int>> assigned = new Dictionary<Module, HashSet<int>>();
-		static HashSet<string> givenNames = new HashSet<string>();
+		static Dictionary<string, HashSet<Type>> givenNames = new Dictionary<string, HashSet<Type>>();
 		static int assembliesSeen;
 
 		internal static FieldInfo[] Fields(Type type) {
@@ -339,7 +339,8 @@ namespace UnityEngine {
 			return assigned[f.Module].Contains(f.MetadataToken);
 		}
 
-		// Whether the game's code names an object so (obj.name = "Badge").
+		// Whether the class of the game that is looking for the child names objects so itself
+		// (obj.name = "Badge"): then it makes them, and a missing one is missing.
 		internal static bool GivenName(string name) {
 			Assembly[] loaded = AppDomain.CurrentDomain.GetAssemblies();
 			if (loaded.Length != assembliesSeen) {
@@ -348,8 +349,13 @@ namespace UnityEngine {
 					if (a.GetReferencedAssemblies().Any(r => r.Name == typeof(Object).Assembly.GetName().Name)) Scan(a.ManifestModule);
 				}
 			}
-			return givenNames.Contains(name);
+			if (!givenNames.ContainsKey(name)) return false;
+			MethodBase caller = new System.Diagnostics.StackTrace().GetFrames().Select(f => f.GetMethod())
+				.FirstOrDefault(m => m != null && m.DeclaringType != null && m.DeclaringType.Assembly != typeof(Object).Assembly);
+			return caller != null && givenNames[name].Contains(Outermost(caller.DeclaringType));
 		}
+
+		static Type Outermost(Type t) { return t.DeclaringType == null ? t : Outermost(t.DeclaringType); }
 
 		// Reads the code of a module once: the fields it stores into (stfld) and the names it
 		// gives objects (ldstr followed by a call of Object.name's setter).
@@ -364,7 +370,10 @@ namespace UnityEngine {
 						if (il[i] == 0x7D) set.Add(BitConverter.ToInt32(il, i + 1));
 						if (il[i] != 0x72 || i + 9 >= il.Length || (il[i + 5] != 0x6F && il[i + 5] != 0x28)) continue;
 						try {
-							if (m.ResolveMethod(BitConverter.ToInt32(il, i + 6)) == setName) givenNames.Add(m.ResolveString(BitConverter.ToInt32(il, i + 1)));
+							if (m.ResolveMethod(BitConverter.ToInt32(il, i + 6)) != setName) continue;
+							string given = m.ResolveString(BitConverter.ToInt32(il, i + 1));
+							if (!givenNames.ContainsKey(given)) givenNames[given] = new HashSet<Type>();
+							givenNames[given].Add(Outermost(t));
 						} catch (ArgumentException) {
 						}
 					}

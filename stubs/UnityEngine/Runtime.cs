@@ -135,6 +135,7 @@ namespace UnityEngine {
 	[Serializable]
 	public class AnimationCurve {
 		public Keyframe[] keys;
+		public AnimationCurve() : this(new Keyframe[0]) { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		// Cubic Hermite between the two keys around t, clamped at the ends.

@@ -65,8 +65,8 @@ namespace UnityEngine {
 		public void Translate(Vector3 v) { position += rotation * v; }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
-		// A child by name or path; under a placeholder a missing child is made up, unless the game
-		// itself gives objects that name (those it makes at run time, such as a badge).
+		// A child by name or path; under a placeholder a missing child is made up, unless the class
+		// looking for it names objects so itself (those it makes at run time, such as a badge).
 		public Transform Find(string path) {
 			Transform t = this;
 			foreach (string part in path.Split('/')) {

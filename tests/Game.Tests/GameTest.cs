@@ -13,11 +13,11 @@ using Xunit;
 // Each test starts the game as the program does: a fresh engine, the game server's stand-in on a
 // loopback port that the proxy setting points the game at, and frames run as fast as they can.
 public abstract class GameTest : IDisposable {
-	static readonly int port = FreePort();
+	protected static readonly int Port = FreePort();
 	protected GameServer Server = new GameServer();
 
 	static GameTest() {
-		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Port);
 		Program.RegisterScenes();
 		Engine.RealTime = false;
 	}
@@ -27,7 +27,7 @@ public abstract class GameTest : IDisposable {
 		foreach (Type type in new[] { typeof(UserState), typeof(GameConfig), typeof(GameState) }) {
 			type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).First(f => f.FieldType == type).SetValue(null, null);
 		}
-		Server.Start(port);
+		Server.Start(Port);
 	}
 
 	public void Dispose() {
