@@ -215,23 +215,19 @@ namespace UnityEngine {
 			}
 		}
 
-		// A name, or a path from a root ("Sky/DaySky"); a missing one is made up as a placeholder.
+		// A name, or a path from a root ("Sky/DaySky"). A scene object that is not there at all is
+		// made up as a placeholder; below one that is there, a child is made up only as its
+		// placeholder parent makes it up.
 		public static GameObject Find(string name) {
 			string[] parts = name.TrimStart('/').Split('/');
-			foreach (GameObject go in Engine.SceneObjects()) {
-				if (!go.activeInHierarchy) continue;
-				if (parts.Length == 1 ? go.name == name : go.transform.parent == null && go.name == parts[0]) {
-					Transform t = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts, 1, parts.Length - 1));
-					if (t != null) return t.gameObject;
-				}
-			}
-			GameObject root = Engine.SceneObjects().FirstOrDefault(g => g.transform.parent == null && g.name == parts[0] && g.placeholder);
+			GameObject root = Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == parts[0] && (parts.Length == 1 || g.transform.parent == null));
 			if (root == null) {
 				root = new GameObject(parts[0], null, false);
 				root.placeholderDepth = 0;
 				root.Enter();
 			}
-			return parts.Length == 1 ? root : root.transform.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;
+			Transform t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts, 1, parts.Length - 1));
+			return t == null ? null : t.gameObject;
 		}
 	}
 
