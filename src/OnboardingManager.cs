@@ -159,9 +159,7 @@ public class OnboardingManager
                 }
                 speechBubble.transform.Translate(offsetVector);
 
-                // Config text stores line breaks as the two characters backslash and n. Only this
-                // first-show path fills in %user_name%; the reuse path below leaves the
-                // placeholder as written.
+                // Config text stores line breaks as the two characters backslash and n.
                 speechBubble.transform.Find("Text").GetComponent<tk2dTextMesh>().text = text.Replace("\\n", "\n").Replace("%user_name%", UserState.CurrentPlayer.userName);
                 speechBubble.transform.Find("Text").GetComponent<tk2dTextMesh>().Commit();
 
@@ -190,7 +188,7 @@ public class OnboardingManager
             speechBubble.SetActive(true);
             speechBubble.transform.localScale = Vector3.one;
 
-            speechBubble.transform.Find("Text").GetComponent<tk2dTextMesh>().text = text.Replace("\\n", "\n");
+            speechBubble.transform.Find("Text").GetComponent<tk2dTextMesh>().text = text.Replace("\\n", "\n").Replace("%user_name%", UserState.CurrentPlayer.userName);
             speechBubble.transform.Find("Text").GetComponent<tk2dTextMesh>().Commit();
 
             UpdateTapText(showTapText, speechBubble);
