@@ -46,8 +46,8 @@ public class SessionStartStolenItem : MonoBehaviour {
 	}
 
 	private void OnInitiateRevengeCompleted(NetworkResponse response) {
-		// The prompt closes on every reply, so after a failure the player sees only the error and
-		// cannot retry here.
+		// The prompt closes on every reply. After a failure the island view comes back, as on
+		// discard, and with the events still there it offers the prompt again.
 		Close();
 
 		UserState targetOpponent = new UserState();
@@ -78,6 +78,7 @@ public class SessionStartStolenItem : MonoBehaviour {
 		}
 		else {
 			ErrorMessage.Display("Error", response.FailureReason);
+			GameManager.Instance.islandView.Show(true, true, 0.5f);
 		}
 	}
 	

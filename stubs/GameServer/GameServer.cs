@@ -185,8 +185,9 @@ namespace GameServerStandIn {
 			case "targets/complete_revenge":
 				data["goldWon"] = 0;
 				Require(revengeTargetId != null && revengeTargetId == F("targetUserID"), "no_revenge_in_progress");
-				revengeTargetId = null;
+				// A miss leaves the revenge open: the client's tutorial round reports every try.
 				if (F("revengeSucceeded") == "true") {
+					revengeTargetId = null;
 					Add("goldBalance", revengeGold);
 					data["goldWon"] = revengeGold;
 				}

@@ -1,0 +1,128 @@
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+public class RaidTests : GameTest {
+	static string Text(string path) {
+		GameObject go = Find(path);
+		return go.GetComponents<BasicTextLabel>().Length > 0 ? go.GetComponent<BasicTextLabel>().FrontText.text : go.GetComponent<tk2dTextMesh>().text;
+	}
+
+	void StartOnIsland() {
+		Server.Player.Remove("eventsSinceLastSession");
+		Server.Player["pendingGifts"] = 0;
+		Server.Player["creatureWoundCount"] = 0;
+		Start();
+	}
+
+	void OpenTargets() {
+		Tap("UIManager/ActionBar(Clone)/ActionButtonRaid(Clone)");
+		Assert.True(RunUntil(() => Find("TargetStats(Clone)/userName") != null && Text("TargetStats(Clone)/userName") != ""));
+		Run(1);
+	}
+
+	// The first target (Blackbeard, 300 gold) is raided; the bar's three stops hit at least 1 each.
+	void RaidFirstTarget(int targetHealth) {
+		Server.Others[0]["health"] = targetHealth;
+		StartOnIsland();
+		OpenTargets();
+		Tap("TargetStats(Clone)/bubbleContainer/TargetButtonRaid");
+		Assert.True(RunUntil(() => Find("RaidManager/FullscreenButton(Clone)") != null));
+		for (int round = 0; round < 3; round++) {
+			Run(3);
+			Tap("RaidManager/FullscreenButton(Clone)");
+		}
+		Assert.True(RunUntil(() => Find("RaidResultPopup(Clone)/DoneButton") != null));
+		Run(8);
+	}
+
+	[Fact]
+	public void RaidShowsTargetsAndDiscardShowsTheNext() {
+		StartOnIsland();
+		OpenTargets();
+		Assert.Equal("Blackbeard", Text("TargetStats(Clone)/userName"));
+		Assert.Equal("300", Text("TargetStats(Clone)/goldField"));
+		Assert.Equal("15", Text("TargetStats(Clone)/hitpointsField"));
+		Assert.Equal("3", Text("TargetStats(Clone)/levelField"));
+
+		Tap("TargetStats(Clone)/bubbleContainer/TargetButtonDiscard");
+		Assert.True(RunUntil(() => Text("TargetStats(Clone)/userName") == "Ghosty"));
+		Assert.Equal(19, UserState.CurrentPlayer.energyBalance);
+
+		Run(1);
+		Tap("UIManager/ActionBar(Clone)/ActionButtonBack(Clone)");
+		Assert.True(RunUntil(() => Find("UIManager/ActionBar(Clone)/ActionButtonRaid(Clone)") != null && Find("TargetSelectManager") == null));
+		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void WonRaidShowsTheStolenGoldAndDoneFetchesTargetsAgain() {
+		RaidFirstTarget(0);
+		Assert.Equal("300", Text("RaidResultPopup(Clone)/Gold/Text"));
+		Assert.Equal("raid_popup_title_win", Find("RaidResultPopup(Clone)/Title").GetComponent<tk2dSprite>().CurrentSprite.name);
+		Assert.Equal(1300, UserState.CurrentPlayer.goldBalance);
+		Assert.Equal("1300", Text("ResourceBars/GoldBar/ValueText"));
+
+		Tap("RaidResultPopup(Clone)/DoneButton");
+		Assert.True(RunUntil(() => Find("RaidManager") == null && Find("TargetStats(Clone)/userName") != null));
+		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void LostRaidShowsNoGoldAndKeepsTheBalance() {
+		Server.Player["completedTutorial"] = true;
+		RaidFirstTarget(100);
+		Assert.Equal("0", Text("RaidResultPopup(Clone)/Gold/Text"));
+		Assert.Equal("raid_popup_title_lose", Find("RaidResultPopup(Clone)/Title").GetComponent<tk2dSprite>().CurrentSprite.name);
+		Assert.Equal(1000, UserState.CurrentPlayer.goldBalance);
+		Assert.Equal("1000", Text("ResourceBars/GoldBar/ValueText"));
+		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void DefendedItemCollectsTheGems() {
+		Server.Player["eventsSinceLastSession"] = new JsonObject { ["defendedSuccessfully"] = 3 };
+		Server.Player["pendingGifts"] = 0;
+		Start();
+		Assert.Equal("You have defended your island from 3 other players!", Text("SessionStartWinsItem(Clone)/messageText"));
+
+		Tap("SessionStartWinsItem(Clone)/CollectButton");
+		Assert.True(RunUntil(() => Find("SessionStartWinsItem(Clone)") == null && Find("ActionButtonRaid(Clone)") != null));
+		Assert.Equal(23, UserState.CurrentPlayer.gemsBalance);
+		Assert.Null(Server.Player["eventsSinceLastSession"]);
+		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void RevengeHitAfterATutorialMissGetsTheStolenGoldBack() {
+		Server.Player["pendingGifts"] = 0;
+		Start();
+		Tap("SessionStartStolenItem(Clone)/RevengeButton");
+		Assert.True(RunUntil(() => Find("Revenge(Clone)/RevengeTarget(Clone)") != null));
+		Run(8);
+		Tap("RevengeTarget(Clone)/FullscreenButton(Clone)");
+		Run(9);
+		// No physics moves the crosshair onto the ship here: a wide range makes the next tap a hit.
+		Find("Revenge(Clone)/RevengeTarget(Clone)").GetComponent<RevengeTarget>().missileRange = 100;
+		Tap("RevengeTarget(Clone)/FullscreenButton(Clone)");
+		Assert.True(RunUntil(() => Find("RevengeSucceededPopup(Clone)/messageText") != null));
+		Assert.Equal("You got\n150 BACK!", Text("RevengeSucceededPopup(Clone)/messageText"));
+
+		Tap("RevengeSucceededPopup(Clone)/DoneButton");
+		Assert.True(RunUntil(() => Find("Revenge(Clone)") == null && Find("ActionButtonRaid(Clone)") != null));
+		Assert.Equal("1150", Text("ResourceBars/GoldBar/ValueText"));
+		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void FailedRevengeStartBringsTheIslandBack() {
+		Server.Player["eventsSinceLastSession"]["goldStolenByUserId"] = "player-9";
+		Start();
+		Tap("SessionStartStolenItem(Clone)/RevengeButton");
+		Assert.True(RunUntil(() => Find("ErrorMessage(Clone)/MessageText") != null));
+		Assert.Equal("target_not_found", Text("ErrorMessage(Clone)/MessageText"));
+		Run(4);
+		Assert.Equal(new Vector3(0f, -1.8f), GameManager.Instance.islandView.island.transform.position);
+		Assert.NotNull(Find("SessionStartStolenItem(Clone)/RevengeButton"));
+	}
+}
