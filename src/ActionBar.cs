@@ -369,7 +369,11 @@ public class ActionBar : MonoBehaviour {
 			}
 		}
 		else if (buttonObj.transform.Find("Badge")) {
-			Destroy(buttonObj.transform.Find("Badge").gameObject);
+			// Taken off the button first: Destroy waits for the frame's end, and the group's total
+			// below must not count it.
+			GameObject oldBadge = buttonObj.transform.Find("Badge").gameObject;
+			oldBadge.transform.parent = null;
+			Destroy(oldBadge);
 		}
 
 		if (!this.optionButtons.ContainsKey(button)) {
@@ -384,10 +388,8 @@ public class ActionBar : MonoBehaviour {
 						}
 					}
 
-					// A zero total leaves the main button's old badge as it was.
-					if (count != 0) {
-						SetBadge(entry.Key, count.ToString());
-					}
+					// A zero total clears the main button's badge.
+					SetBadge(entry.Key, count != 0 ? count.ToString() : null);
 
 					break;
 				}

@@ -13,6 +13,8 @@ public class CreatureHealBubble : MonoBehaviour
 	public void Show()
 	{
 		healButton = GetComponentInChildren<tk2dUIItem>();
+		// The bubble is reused, so the handler is taken off before it is added again.
+		healButton.OnClick -= OnHealClicked;
 		healButton.OnClick += OnHealClicked;
 		
 		// Cost is energy per wound times wound count: 3 wounds at 10 each cost 30.

@@ -166,7 +166,8 @@ public class IslandManager : MonoBehaviour
 
 			var islandObject = transform.Find("Island").gameObject;
 			islandObject.transform.DOScale(originalIslandScale, 1.0f).SetEase(Ease.OutExpo);
-			islandObject.transform.DOLocalMove(Vector3.zero, 1.0f).SetEase(Ease.OutExpo);
+			// The bobbing paused on selection resumes once the island is back in place.
+			islandObject.transform.DOLocalMove(Vector3.zero, 1.0f).SetEase(Ease.OutExpo).OnComplete(ResumeEnviromentalTweens);
 
 			selectedZone = null;
 		}

@@ -418,6 +418,8 @@ public class IslandViewManager : MonoBehaviour {
 
 		upgradeButtonClicked = false;
 		if (!response.IsSuccessful) {
+			// The gold taken off before the request is given back.
+			UserState.CurrentPlayer.goldBalance += lastUpgradeCost;
 			UIManager.Instance.ShowActionBar(true, 0.5f);
 			UIManager.Instance.ShowSideBar();
 			ErrorMessage.Display("Upgrading failed", response.FailureReason, "OK");

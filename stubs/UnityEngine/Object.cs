@@ -87,7 +87,7 @@ namespace UnityEngine {
 	public sealed class GameObject : Object {
 		internal List<Component> components = new List<Component>();
 		internal bool activeSelf_ = true;
-		internal bool inScene;
+		internal bool inScene, woke;
 		internal bool persistent;
 		internal int placeholderDepth = -1;
 		public int layer;
@@ -134,6 +134,7 @@ namespace UnityEngine {
 		}
 
 		internal void Activate() {
+			woke = true;
 			foreach (Component c in components.ToArray()) c.Wake();
 			foreach (Transform t in transform.children.ToArray()) {
 				if (t.gameObject.activeSelf_) t.gameObject.Activate();
@@ -168,11 +169,14 @@ namespace UnityEngine {
 			return MakeUp(type);
 		}
 
-		// A placeholder lacks nothing that it is asked for.
+		// A placeholder lacks nothing that it is asked for. One made up on an object switched off
+		// since it woke stands for a prefab's own, which woke with it.
 		Component MakeUp(Type type) {
 			if (!placeholder || destroyed) return null;
 			Type concrete = Serialization.Concrete(type);
-			return concrete == null ? null : AddComponent(concrete);
+			Component c = concrete == null ? null : AddComponent(concrete);
+			if (c != null && woke && !c.awake) c.Wake();
+			return c;
 		}
 
 		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
