@@ -550,8 +550,8 @@ public class Roulette : MonoBehaviour {
 	private void DelayedSpinResultCallback() {
 		MasterAudio.StopAllOfSound("Roulette Loop");
 		
-		// On failure the wheel resets to 0 and the screen goes to NoSpins. The spin already
-		// deducted locally is not restored here.
+		// On failure the wheel resets to 0, the spin deducted locally is given back, the automatic
+		// UI updates come back on and the screen goes to NoSpins.
 		if (networkResponse.IsSuccessful) {
 			MasterAudio.PlaySoundAndForget("Roulette Spin End");
 			
@@ -566,6 +566,8 @@ public class Roulette : MonoBehaviour {
 			angle = 0f;
 			UpdateRotations();
 			TurnOff();
+			++UserState.CurrentPlayer.spinsBalance;
+			UIManager.Instance.EnableAutomaticUIUpdates();
 			state = State.NoSpins;
 			lastNoSpinsTime = Time.time;
 			UIManager.Instance.ShowActionBar(true, 0.5f);

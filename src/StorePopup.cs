@@ -67,9 +67,7 @@ public class StorePopup : MonoBehaviour {
 				BasicTextLabel buyButtonTextLabel = itemObj.transform.Find("BuyButton").GetComponentInChildren<BasicTextLabel>();
 				if (iappingAvailable) {
 					if (Singleton<IAPManager>.Instance.storeItems.ContainsKey(item.productId)) {
-						// With format "#.00" a price below 1 has no leading zero; 0.99 shows as
-						// ".99".
-						buyButtonTextLabel.UpdateText(string.Format("{0:#.00}", Singleton<IAPManager>.Instance.storeItems[item.productId].priceNumber));
+						buyButtonTextLabel.UpdateText(string.Format("{0:0.00}", Singleton<IAPManager>.Instance.storeItems[item.productId].priceNumber));
 						button.OnClickUIItem += new System.Action<tk2dUIItem>(BuyItem);
 					} else {
 						buyButtonTextLabel.UpdateText("N/A");
@@ -137,11 +135,11 @@ public class StorePopup : MonoBehaviour {
 			ErrorMessage.Display("Error", response.FailureReason, null);
         }
 		
-		// This dictionary is filled but never sent with the event.
 		Dictionary<string, object> eventParams = new Dictionary<string, object>();
 		eventParams["success"] = response.IsSuccessful;
 		eventParams["reason"] = response.IsSuccessful ? string.Empty : response.FailureReason;
-		GameOpsUtils.ReportEvent("store_purchase_received", "product_id", purchasedProductId);
+		eventParams["product_id"] = purchasedProductId;
+		GameOpsUtils.ReportEvent("store_purchase_received", eventParams);
 		
 		UIManager.Instance.HideModalSpinner();
 	}

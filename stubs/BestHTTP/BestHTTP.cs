@@ -20,7 +20,8 @@ namespace BestHTTP {
 	}
 
 	public class HTTPRequest {
-		static HttpClient client = new HttpClient();
+		// The server's listener drops a kept-alive connection after 15 s idle: none is reused that late.
+		static HttpClient client = new HttpClient(new SocketsHttpHandler { PooledConnectionIdleTimeout = TimeSpan.FromSeconds(10) });
 		Uri uri;
 		HTTPMethods method;
 		OnRequestFinishedDelegate callback;

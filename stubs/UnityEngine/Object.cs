@@ -168,11 +168,14 @@ namespace UnityEngine {
 			return MakeUp(type);
 		}
 
-		// A placeholder lacks nothing that it is asked for.
+		// A placeholder lacks nothing that it is asked for. What it is asked for stands for what its
+		// prefab held, so it woke when the clone was made even if the clone was switched off since.
 		Component MakeUp(Type type) {
 			if (!placeholder || destroyed) return null;
 			Type concrete = Serialization.Concrete(type);
-			return concrete == null ? null : AddComponent(concrete);
+			Component c = concrete == null ? null : AddComponent(concrete);
+			if (c != null && inScene && !activeInHierarchy) c.Wake();
+			return c;
 		}
 
 		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
