@@ -2,12 +2,21 @@ using UnityEngine;
 using Xunit;
 
 public class RouletteStoreTests : GameTest {
-	void StartOnRoulette() {
+	void StartAndTap(string actionButton) {
 		Server.Player.Remove("eventsSinceLastSession");
 		Server.Player["pendingGifts"] = 0;
 		Start();
-		Tap("ActionBar(Clone)/ActionButtonSpin(Clone)");
+		Tap("ActionBar(Clone)/ActionButton" + actionButton + "(Clone)");
 		Run(2);
+	}
+
+	// Taps the HQ's upgrade (200 gold) with 50 gold: the popup offers the missing 150 for 2 gems.
+	void UpgradeHqShortOfGold() {
+		Server.Player["goldBalance"] = 50;
+		StartAndTap("Build");
+		Tap("Zones/HQ/BubbleHotSpot/ZoneUpgradeBubble(Clone)/UpgradeButton");
+		Run(1);
+		Assert.Equal("2", Text("BuyResourcesPopup(Clone)/BuyButton/BuyButtonText"));
 	}
 
 	static string Text(string path) {
@@ -18,7 +27,7 @@ public class RouletteStoreTests : GameTest {
 	[Fact]
 	public void SpinStopsOnTheServersPrizeAndPaysIt() {
 		Server.Random = new System.Random(7); // the first draw is slice 3: 250 gold
-		StartOnRoulette();
+		StartAndTap("Spin");
 		Tap("Roulette(Clone)/tk2dUIItem");
 		Run(10);
 
@@ -36,7 +45,7 @@ public class RouletteStoreTests : GameTest {
 
 	[Fact]
 	public void FailedSpinGivesTheSpinBackAndUnfreezesTheBars() {
-		StartOnRoulette();
+		StartAndTap("Spin");
 		Server.Player["spinsBalance"] = 0;
 		Tap("Roulette(Clone)/tk2dUIItem");
 		Assert.True(RunUntil(() => Find("ErrorMessage(Clone)/MessageText") != null));
@@ -50,16 +59,8 @@ public class RouletteStoreTests : GameTest {
 
 	[Fact]
 	public void UnpaidPurchaseFromTheGemStoreCreditsNothing() {
-		Server.Player["goldBalance"] = 50;
 		Server.Player["gemsBalance"] = 1;
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
-		Start();
-		Tap("ActionBar(Clone)/ActionButtonBuild(Clone)");
-		Run(1);
-		Tap("Zones/HQ/BubbleHotSpot/ZoneUpgradeBubble(Clone)/UpgradeButton");
-		Run(1);
-		Assert.Equal("2", Text("BuyResourcesPopup(Clone)/BuyButton/BuyButtonText"));
+		UpgradeHqShortOfGold();
 		Tap("BuyResourcesPopup(Clone)/BuyButton");
 		Run(2);
 		Assert.NotNull(Find("StorePopup(Clone)/tk2dUIScrollableArea/Content/StoreFBConnectItem(Clone)"));
@@ -75,7 +76,7 @@ public class RouletteStoreTests : GameTest {
 	[Fact]
 	public void PaidPurchaseFromTheSpinsStoreCreditsThePack() {
 		Server.Player["spinsBalance"] = 0;
-		StartOnRoulette();
+		StartAndTap("Spin");
 		Tap("Roulette(Clone)/tk2dUIItem");
 		Run(2);
 		Assert.Null(Find("StorePopup(Clone)/tk2dUIScrollableArea/Content/StoreFBConnectItem(Clone)"));
@@ -93,14 +94,7 @@ public class RouletteStoreTests : GameTest {
 
 	[Fact]
 	public void BuyingMissingGoldPaysGemsAndRetriesTheUpgrade() {
-		Server.Player["goldBalance"] = 50;
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
-		Start();
-		Tap("ActionBar(Clone)/ActionButtonBuild(Clone)");
-		Run(1);
-		Tap("Zones/HQ/BubbleHotSpot/ZoneUpgradeBubble(Clone)/UpgradeButton");
-		Run(1);
+		UpgradeHqShortOfGold();
 		Tap("BuyResourcesPopup(Clone)/BuyButton");
 		Run(3);
 
