@@ -28,6 +28,11 @@ public static class FB {
 	public static string UserId { get; private set; }
 	public static string AccessToken { get; private set; }
 
+	// A new game (Engine.Reset) starts logged out.
+	static FB() {
+		Engine.Cleared += () => IsInitialized = IsLoggedIn = cancelNextLogin = false;
+	}
+
 	// For tests and the host: the player cancels the next login.
 	public static void CancelNextLogin() { cancelNextLogin = true; }
 

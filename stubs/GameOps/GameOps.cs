@@ -25,6 +25,15 @@ public static class GameOpsExtras {
 		public static event Action<string> IAPConsumePurchaseFailureEvent;
 		public static event Action<string> IAPConsumePurchaseSucceededEvent;
 
+		// A new game (Engine.Reset) starts with no listeners and an unpaid store.
+		static EventManager() {
+			Engine.Cleared += () => {
+				IAPProductsInfoReceivedEvent = IAPProductsInfoErrorEvent = IAPMakePurchaseSucceededEvent = IAPMakePurchaseFailureEvent = null;
+				IAPInitSucceededEvent = IAPInitFailureEvent = IAPConsumePurchaseFailureEvent = IAPConsumePurchaseSucceededEvent = null;
+				InAppPurchase.AnswerPaid(false);
+			};
+		}
+
 		internal static void Raise(Func<Action<string>> handlers, string message) {
 			Engine.Post(() => { Action<string> h = handlers(); if (h != null) h(message); });
 		}
