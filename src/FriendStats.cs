@@ -33,8 +33,7 @@ public class FriendStats : MonoBehaviour {
 		levelField.UpdateText(level.ToString());
 		transform.Find("ProfileOverlay/ProfileImage").GetComponent<SpriteRenderer>().sprite = profilePic;
 
-		// Show subscribes Hide each time it is called, so a reused card adds another handler per
-		// visit.
+		GetComponentInChildren<tk2dUIItem>().OnClick -= Hide;
 		GetComponentInChildren<tk2dUIItem>().OnClick += Hide;
 	}
 }

@@ -47,9 +47,7 @@ public class FriendsLeaderboardItem : MonoBehaviour {
             lastGiftTimestamp = friendJson.GetInt("lastGiftTimestamp");
         }
 
-        // Update recomputes this every frame with the opposite comparison, so this value only
-        // matters until the first frame.
-        giftingEnabled = GameState.Instance.EstimatedServerTime - lastGiftTimestamp < GameConfig.Instance.friendSpinsGiftCooldown;
+        giftingEnabled = GameState.Instance.EstimatedServerTime - lastGiftTimestamp > GameConfig.Instance.friendSpinsGiftCooldown;
 
         visitButton = transform.Find("VisitIslandButton").GetComponent<tk2dUIItem>();
         visitButton.OnClick += OnVisitClicked;
