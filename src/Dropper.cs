@@ -43,9 +43,10 @@ public class Dropper : MonoBehaviour {
 				RaycastHit2D hitRight = Physics2D.Raycast(ball.transform.position + Vector3.down + Vector3.right * ballSize * .9f, -Vector2.up);
 				RaycastHit2D hitCenter = Physics2D.Raycast(ball.transform.position + Vector3.down, -Vector2.up);
 
-				// Of the three hits, the one with the smallest distance is kept.
-				RaycastHit2D shortestHit = hitLeft.distance < hitRight.distance ? hitLeft : hitRight;
-				shortestHit = shortestHit.distance < hitCenter.distance ? shortestHit : hitCenter;
+				// Of the rays that hit something, the one with the smallest distance is kept (a miss
+				// has distance 0, so it never wins over a hit).
+				RaycastHit2D shortestHit = hitRight.collider == null || (hitLeft.collider != null && hitLeft.distance < hitRight.distance) ? hitLeft : hitRight;
+				shortestHit = hitCenter.collider == null || (shortestHit.collider != null && shortestHit.distance < hitCenter.distance) ? shortestHit : hitCenter;
 				
 				if (line != null)
 				{

@@ -14,7 +14,9 @@ public class PachinkoBulb : MonoBehaviour {
 
 	public void Flash()
 	{
-		// Fades to full in 0.1 s and back, so one flash lasts about 0.2 s.
+		// Switches the sprite on (Awake switched it off), fades to full in 0.1 s and back, so one
+		// flash lasts about 0.2 s.
+		onSprite.gameObject.SetActive(true);
 		HOTween.To(onSprite, 0.1f, new TweenParms().Prop("color", new Color(1,1,1,1)).Loops(2, LoopType.YoyoInverse));
 	}
 

@@ -25,8 +25,15 @@ namespace UnityEngine {
 		public virtual int height { get { return 0; } }
 	}
 
+	// A blank texture has no pixels (GetPixel gives white); Resources fills one from an image the
+	// game ships. Pixels are kept top row first, as image files keep them; GetPixel counts rows from
+	// the bottom, as the engine does.
 	public class Texture2D : Texture {
-		public Color GetPixel(int x, int y) { return Color.white; }
+		internal int w, h;
+		internal Color[] pixels;
+		public override int width { get { return w; } }
+		public override int height { get { return h; } }
+		public Color GetPixel(int x, int y) { return x < w && y < h ? pixels[(h - 1 - y) * w + x] : Color.white; }
 	}
 
 	public class Sprite : Object {

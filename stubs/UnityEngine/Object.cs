@@ -215,7 +215,7 @@ namespace UnityEngine {
 
 		public void SendMessage(string methodName, object value) {
 			foreach (Component c in components.ToArray()) {
-				if (c is MonoBehaviour) Engine.Send(c, methodName, value);
+				if (c is MonoBehaviour) Engine.Send(c, methodName, value, true);
 			}
 		}
 

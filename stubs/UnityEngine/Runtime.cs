@@ -1,6 +1,6 @@
 // Stand-in for the engine's (UnityEngine) runtime services: Time, Debug, Application, Resources
-// (blank placeholders for prefabs and art), PlayerPrefs (in memory), Input (set by the host), WWW,
-// AnimationCurve, and the attributes and enums the game names.
+// (blank placeholders for prefabs and art; images the game ships are read), PlayerPrefs (in
+// memory), Input (set by the host), WWW, AnimationCurve, and the attributes and enums the game names.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,7 +50,8 @@ namespace UnityEngine {
 	public static class Resources {
 		static Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
-		// Prefabs and art are not here: each path gives a blank placeholder of the asked type.
+		// Prefabs and art are not here: each path gives a blank placeholder of the asked type, but a
+		// texture the game ships as an image (Resources/<path>.ppm beside the program) is read.
 		public static Object Load(string path) { return Load(path, typeof(GameObject)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type) {
@@ -60,6 +61,8 @@ namespace UnityEngine {
 					GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1), null, true);
 					prefab.placeholderDepth = 0;
 					asset = prefab;
+				} else if (type == typeof(Texture2D) && File.Exists(Path.Combine(AppContext.BaseDirectory, "Resources", path + ".ppm"))) {
+					asset = ReadImage(Path.Combine(AppContext.BaseDirectory, "Resources", path + ".ppm"));
 				} else {
 					asset = (Object)Activator.CreateInstance(type);
 				}
@@ -67,6 +70,16 @@ namespace UnityEngine {
 				loaded[type.Name + ":" + path] = asset;
 			}
 			return asset;
+		}
+
+		// A plain PPM image ("P3": width, height, maximum value, then r g b for each pixel, top row first).
+		static Texture2D ReadImage(string file) {
+			int[] n = File.ReadAllText(file).Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(int.Parse).ToArray();
+			Texture2D tex = new Texture2D { w = n[0], h = n[1], pixels = new Color[n[0] * n[1]] };
+			for (int i = 0; i < tex.pixels.Length; i++) {
+				tex.pixels[i] = new Color32((byte)n[3 + 3 * i], (byte)n[4 + 3 * i], (byte)n[5 + 3 * i], 255);
+			}
+			return tex;
 		}
 	}
 
@@ -85,7 +98,7 @@ namespace UnityEngine {
 		static int releasedFrame = -1;
 		public static Vector3 mousePosition { get; private set; }
 		public static bool GetMouseButton(int button) { return button == 0 && held; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && releasedFrame == Engine.frameCount + 1; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && releasedFrame == Engine.frameCount; }
 
 		// The host presses, moves or releases the mouse (screen pixels); a release shows in the next frame.
 		public static void SetMouse(bool down, Vector3 position) {
