@@ -26,10 +26,10 @@ public class GameState {
   public void UpdateWithNetworkResponse(NetworkResponse response) {
     lastNetworkResponse = response;
 
-    // The delta restarts at every response, even when ServerTime is not replaced because the
-    // response carried 0 or less.
-    estimatedServerTimeDelta = 0;
-    if (response.ServerTime > 0) ServerTime = response.ServerTime;
+    if (response.ServerTime > 0) {
+      ServerTime = response.ServerTime;
+      estimatedServerTimeDelta = 0;
+    }
   }
 
   public void UpdateEstimatedServerTime() {

@@ -192,9 +192,8 @@ public class UserState {
 		}
 		// No pending zone upgrade, cancel push notification, reset local data:
 		else {
-			// This cancel runs even when isMe is false, so loading another player's state clears
-			// the local player's building reminder.
-			PushNotifications.Instance.cancelLocalNotification("zoneUpgradeCompleted");
+			if(isMe)
+				PushNotifications.Instance.cancelLocalNotification("zoneUpgradeCompleted");
 			pendingZoneUpgrade = null;
 		}
 		
