@@ -80,12 +80,12 @@ public class SideBar : MonoBehaviour {
 			nextBuffIndex--;
 			items.Remove(itemObj);
 			if (firstRound) {
-				// Only the first removed item destroys itself and calls Show to close the gap; the
-				// others slide off screen and are not destroyed here.
+				// Every removed item slides off and is destroyed; only the first calls Show to close
+				// the gap.
 				itemObj.transform.DOMoveX(0.7f * tk2dCamera.Instance.ScreenExtents.width, 0.3f).OnComplete(() => { Destroy(itemObj); Show(); });
 				firstRound = false;
 			} else {
-				itemObj.transform.DOMoveX(0.7f * tk2dCamera.Instance.ScreenExtents.width, 0.3f);
+				itemObj.transform.DOMoveX(0.7f * tk2dCamera.Instance.ScreenExtents.width, 0.3f).OnComplete(() => Destroy(itemObj));
 			}
 		}
 	}

@@ -141,8 +141,7 @@ public class SidebarItem : MonoBehaviour {
 				activateButton.gameObject.SetActive(false);
 				
 				if (config.hasUses) {
-					// The format string has no {3}, so usesLeft is passed in but never shown.
-					text = string.Format("{0}{1}\n{2}Active", "^C024D71FF", config.activeDescription, "^c090f", UserState.CurrentPlayer.GetAbility(abilityType).usesLeft);
+					text = string.Format("{0}{1}\n{2}Active, {3} remaining", "^C024D71FF", config.activeDescription, "^c090f", UserState.CurrentPlayer.GetAbility(abilityType).usesLeft);
 				} else if (config.hasDuration) {
 					// Can go negative if the deactivation time has passed before the active flag
 					// clears.

@@ -85,8 +85,8 @@ public class CreatureUpgradeItem : MonoBehaviour
 			Utils.TweenButtonClicked(upgradeButton.transform);
 			
 			skilsBox.assignmentWaitingForConfirmation = true;
-			// The level goes up locally before the request, so the star to animate is at index
-			// newLevel - 1.
+			// The level goes up locally before the request (and back down if it fails), so the star
+			// to animate is at index newLevel - 1.
 			UserState.CurrentPlayer.upgradeLevels[upgradeType]++;
 			int newLevel = UserState.CurrentPlayer.upgradeLevels[upgradeType];
 		
@@ -111,6 +111,9 @@ public class CreatureUpgradeItem : MonoBehaviour
 		eventParams["reason"] = response.IsSuccessful ? string.Empty : response.FailureReason;
 		eventParams["upgrade_type"] = upgradeType.ToString();
 		GameOpsUtils.ReportEvent("skill_assign", eventParams);
+		
+		if (!response.IsSuccessful)
+			UserState.CurrentPlayer.upgradeLevels[upgradeType]--;
 		
 		// The lock is released whether or not the request succeeded.
 		skilsBox.assignmentWaitingForConfirmation = false;

@@ -107,9 +107,8 @@ public partial class XpStatus : MonoBehaviour {
 
 		HOTween.To(transform, levelUpAnimationDuration, new TweenParms().Prop("localPosition", Vector3.up, true).Ease (UIManager.Instance.animationCurves.strongShake));
 		HOTween.To(transform, levelUpAnimationDuration, new TweenParms().Prop("localScale", Vector3.one * 0.9f).Ease (UIManager.Instance.animationCurves.minorShakeCurve));
-		// Still zero when the two later delays are computed, because the reward loop runs only
-		// after the first delay fires.
-		int rewardCount = 0;
+		// Counted before the two later delays are computed, so they wait for every reward burst.
+		int rewardCount = new List<KeyValuePair<string, JSONValue>>(response.ResponseData.GetObject("rewards")).Count;
 
 		// Runs once the fill and shake finish; the level text, particles and reward bursts are
 		// timed from this point.
@@ -143,6 +142,7 @@ public partial class XpStatus : MonoBehaviour {
 			UIManager.Instance.currentPlayerBar.xpBar.UpdateXpForLocalPlayer(false);
 
 			JSONObject l = response.ResponseData.GetObject("rewards");
+			int rewardIndex = 0;
 			foreach(KeyValuePair<string, JSONValue> pair in l)
 			{
 				// Each reward key must match a ResourceType name exactly, or Enum.Parse throws and
@@ -152,8 +152,8 @@ public partial class XpStatus : MonoBehaviour {
 				// previous one; the amount itself is not shown.
 				ResourceParticleSpawner.SpawnResourceParticles(currentResource, Mathf.Clamp(pair.Value.Int , 0, 5), transform.position, 
 				                                               UIManager.Instance.GetResourceDefaultTargetPosition(currentResource), 
-				                                               rewardCount * 0.3f, 1f, 0.5f);
-				rewardCount++;
+				                                               rewardIndex * 0.3f, 1f, 0.5f);
+				rewardIndex++;
 			}
 
 			return;
@@ -181,8 +181,8 @@ public partial class XpStatus : MonoBehaviour {
 	        return;
 		});
 
-		// Automatic updates resume last, 5.2 s after the claim response with rewardCount at zero,
-		// past every other delayed step.
+		// Automatic updates resume last, 5.2 s plus 1.5 s a reward after the claim response, past
+		// every other delayed step.
 		Utils.DelayedCall(transform, levelUpAnimationDuration + 3.8f + rewardCount * 1.5f, UIManager.Instance.EnableAutomaticUIUpdates);
 	}
 

@@ -5,7 +5,7 @@ public partial class XpStatus {
 	/// <summary>
 	/// Shows the level and how far xp has gone into it. GameConfig.levelThresholds[i] is the xp
 	/// that reaches level i + 1, so level 2 with thresholds 0, 10, 30 fills 10..30. While a level-up
-	/// is pending the bar is full, the star can be tapped and the "level up" text bobs.
+	/// is pending the bar is full, the star grows and can be tapped, and the "level up" text bobs.
 	/// </summary>
 	public void UpdateXp(int xp, int level, bool justLeveledUp, bool pendingLevelUp, bool animate) {
 		int[] thresholds = GameConfig.Instance.levelThresholds;
@@ -28,14 +28,16 @@ public partial class XpStatus {
 
 		if (pendingLevelUp) {
 			if (levelUpSequence == null) {
-				// The text pops out first (with a fanfare when the level was just reached), then
-				// keeps bobbing until the level-up is claimed.
+				// The text pops out from its place (with a fanfare when the level was just reached)
+				// while the star grows, then keeps bobbing until the level-up is claimed.
 				if (justLeveledUp) {
 					MasterAudio.PlaySoundAndForget("level_up");
 				}
+				HOTween.Kill(levelUpText);
+				levelUpText.localPosition = levelupTextOriginalPosition;
 				ShowLevelUpText();
 				levelUpSequence = new Sequence();
-				levelUpSequence.AppendInterval(1.1f);
+				levelUpSequence.Append(HOTween.To(star, 1.1f, new TweenParms().Prop("localScale", Vector3.one).Ease(EaseType.EaseOutElastic, 0.4f, 0.2f)));
 				levelUpSequence.AppendCallback(LoopLevelUpText);
 				levelUpSequence.Play();
 			}

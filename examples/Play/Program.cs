@@ -7,10 +7,19 @@ using System.Linq;
 using UnityEngine;
 
 public static class Program {
-	// The game's two scenes, each with its one object.
+	// The game's two scenes, each with its one object, and what prefabs hold that no code makes or
+	// asks for: the creature stats popup's skills and abilities boxes, and a skill row's five stars.
 	public static void RegisterScenes() {
 		Engine.RegisterScene("boot", () => new GameObject("BootManager").AddComponent<BootManager>());
 		Engine.RegisterScene("Planet", () => new GameObject("PlanetSceneLoader").AddComponent<PlanetSceneLoader>());
+		Engine.RegisterPrefab("UI/CreatureStats/CreatureStatsPopup", popup => {
+			popup.transform.Find("SkillsBox").gameObject.AddComponent<SkillsBox>();
+			popup.transform.Find("BuffsBox").gameObject.AddComponent<BuffsBox>();
+		});
+		Engine.RegisterPrefab("UI/CreatureStats/CreatureUpgradeItem", row => {
+			CreatureUpgradeItem item = row.AddComponent<CreatureUpgradeItem>();
+			for (int i = 1; i <= 5; i++) item.starSprites.Add(row.transform.Find("Star" + i).gameObject.AddComponent<tk2dSprite>());
+		});
 	}
 
 	public static void Main() {

@@ -1,6 +1,7 @@
 // Stand-in for the engine's (UnityEngine) player loop, for the host program that runs the game
 // (examples/Play) and for tests: frames with their messages, coroutines, deferred destroys, scenes
-// built by the builders the host registers, and the app going to the background.
+// (and what prefabs hold) built by the builders the host registers, and the app going to the
+// background.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -24,6 +25,7 @@ namespace UnityEngine {
 		static List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
 		static List<Routine> routines = new List<Routine>();
 		static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+		internal static Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>>();
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 		static ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
 		static int pendingAsync;
@@ -39,6 +41,8 @@ namespace UnityEngine {
 		internal static event Action Cleared;
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
+		// What a prefab holds that no code of the game makes or asks for, put on its placeholder.
+		public static void RegisterPrefab(string path, Action<GameObject> build) { prefabs[path] = build; }
 
 		internal static void LoadLevel(string name) { pendingLevel = name; }
 

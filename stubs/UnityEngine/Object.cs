@@ -35,6 +35,12 @@ namespace UnityEngine {
 				foreach (FieldInfo f in Serialization.Fields(c.GetType())) {
 					object v = f.GetValue(map.First(p => p.Value == (Object)c).Key);
 					Object o = v as Object;
+					if (v is IList && !(v is Array)) {
+						// The copy gets its own list, its references into the hierarchy pointing at the copies.
+						IList list = (IList)Activator.CreateInstance(v.GetType());
+						foreach (object e in (IList)v) list.Add(e is Object && map.ContainsKey((Object)e) ? map[(Object)e] : e);
+						v = list;
+					}
 					f.SetValue(c, o is not null && map.ContainsKey(o) ? map[o] : v);
 				}
 			}
@@ -211,7 +217,7 @@ namespace UnityEngine {
 
 		public void SendMessage(string methodName, object value) {
 			foreach (Component c in components.ToArray()) {
-				if (c is MonoBehaviour) Engine.Send(c, methodName, value);
+				if (c is MonoBehaviour) Engine.Send(c, methodName, value, true);
 			}
 		}
 

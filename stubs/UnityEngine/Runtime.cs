@@ -50,7 +50,8 @@ namespace UnityEngine {
 	public static class Resources {
 		static Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
-		// Prefabs and art are not here: each path gives a blank placeholder of the asked type.
+		// Prefabs and art are not here: each path gives a blank placeholder of the asked type (a
+		// prefab's with what the host registered for it).
 		public static Object Load(string path) { return Load(path, typeof(GameObject)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type) {
@@ -59,6 +60,8 @@ namespace UnityEngine {
 				if (type == typeof(GameObject)) {
 					GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1), null, true);
 					prefab.placeholderDepth = 0;
+					Action<GameObject> build;
+					if (Engine.prefabs.TryGetValue(path, out build)) build(prefab);
 					asset = prefab;
 				} else {
 					asset = (Object)Activator.CreateInstance(type);
