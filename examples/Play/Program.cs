@@ -8,7 +8,8 @@ using UnityEngine;
 
 public static class Program {
 	// The game's two scenes, each with its one object, and what prefabs hold that no code makes or
-	// asks for: the creature stats popup's skills and abilities boxes, and a skill row's five stars.
+	// asks for: the creature stats popup's skills and abilities boxes, a skill row's five stars;
+	// the collection's dark islands are art only (no IslandManager).
 	public static void RegisterScenes() {
 		Engine.RegisterScene("boot", () => new GameObject("BootManager").AddComponent<BootManager>());
 		Engine.RegisterScene("Planet", () => new GameObject("PlanetSceneLoader").AddComponent<PlanetSceneLoader>());
@@ -20,6 +21,9 @@ public static class Program {
 			CreatureUpgradeItem item = row.AddComponent<CreatureUpgradeItem>();
 			for (int i = 1; i <= 5; i++) item.starSprites.Add(row.transform.Find("Star" + i).gameObject.AddComponent<tk2dSprite>());
 		});
+		foreach (string island in new[] { "CandyLand", "PirateCove", "SpookyVille", "Castle", "Lunar", "Circus" }) {
+			Engine.RegisterPrefab("Islands/Dark" + island, null);
+		}
 	}
 
 	public static void Main() {

@@ -41,7 +41,8 @@ namespace UnityEngine {
 		internal static event Action Cleared;
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
-		// What a prefab holds that no code of the game makes or asks for, put on its placeholder.
+		// What a prefab holds that no code of the game makes or asks for, put on its placeholder
+		// (no builder: the prefab is art only).
 		public static void RegisterPrefab(string path, Action<GameObject> build) { prefabs[path] = build; }
 
 		internal static void LoadLevel(string name) { pendingLevel = name; }

@@ -59,9 +59,10 @@ namespace UnityEngine {
 			if (!loaded.TryGetValue(type.Name + ":" + path, out asset)) {
 				if (type == typeof(GameObject)) {
 					GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1), null, true);
-					prefab.placeholderDepth = 0;
 					Action<GameObject> build;
-					if (Engine.prefabs.TryGetValue(path, out build)) build(prefab);
+					// One registered with no builder is art only: nothing is made up on it.
+					if (!Engine.prefabs.TryGetValue(path, out build) || build != null) prefab.placeholderDepth = 0;
+					if (build != null) build(prefab);
 					asset = prefab;
 				} else {
 					asset = (Object)Activator.CreateInstance(type);

@@ -144,7 +144,11 @@ public class CreatureProgressTests : GameTest {
 
 		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Down);
 		Assert.Equal("Pirate Cove", Text(title));
+		// Past the islands played come the dimmed previews, titled by their own names.
+		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Down);
+		Assert.Equal("Pirate's Cove", Text(title));
 		Run(1);
+		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Up);
 		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Up);
 		Assert.Equal("Candy Land", Text(title));
 
