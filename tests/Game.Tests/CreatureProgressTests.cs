@@ -124,7 +124,7 @@ public class CreatureProgressTests : GameTest {
 	}
 
 	[Fact]
-	public void CompletedLastIslandSaysAllDoneOnce() {
+	public void CompletedLastIslandSaysAllDone() {
 		JsonArray planets = Server.Player["planets"].AsArray();
 		foreach (string island in new[] { "PirateCove", "SpookyVille", "Castle", "Lunar", "Circus" }) {
 			planets.Add(new JsonObject { ["name"] = island, ["zones"] = new JsonObject { ["Attack"] = 2, ["Defense"] = 2, ["GoldProduction"] = 2, ["HQ"] = 2 } });
