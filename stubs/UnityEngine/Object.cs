@@ -36,7 +36,8 @@ namespace UnityEngine {
 					object v = f.GetValue(map.First(p => p.Value == (Object)c).Key);
 					Object o = v as Object;
 					if (v is IList && !(v is Array)) {
-						// The copy gets its own list, its references into the hierarchy pointing at the copies.
+						// The copy gets its own list, its references into the hierarchy pointing at
+						// the copies.
 						IList list = (IList)Activator.CreateInstance(v.GetType());
 						foreach (object e in (IList)v) list.Add(e is Object && map.ContainsKey((Object)e) ? map[(Object)e] : e);
 						v = list;
