@@ -50,8 +50,9 @@ namespace UnityEngine {
 	public static class Resources {
 		static Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
-		// Prefabs and art are not here: each path gives a blank placeholder of the asked type, but a
-		// texture the game ships as an image (Resources/<path>.ppm beside the program) is read.
+		// Prefabs and art are not here: each path gives a blank placeholder of the asked type (a
+		// prefab's with what the host registered for it), but a texture the game ships as an image
+		// (Resources/<path>.ppm beside the program) is read.
 		public static Object Load(string path) { return Load(path, typeof(GameObject)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type) {
@@ -59,7 +60,10 @@ namespace UnityEngine {
 			if (!loaded.TryGetValue(type.Name + ":" + path, out asset)) {
 				if (type == typeof(GameObject)) {
 					GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1), null, true);
-					prefab.placeholderDepth = 0;
+					Action<GameObject> build;
+					// One registered with no builder is art only: nothing is made up on it.
+					if (!Engine.prefabs.TryGetValue(path, out build) || build != null) prefab.placeholderDepth = 0;
+					if (build != null) build(prefab);
 					asset = prefab;
 				} else if (type == typeof(Texture2D) && File.Exists(Path.Combine(AppContext.BaseDirectory, "Resources", path + ".ppm"))) {
 					asset = ReadImage(Path.Combine(AppContext.BaseDirectory, "Resources", path + ".ppm"));
