@@ -23,7 +23,29 @@ public static class Program {
 		});
 		foreach (string island in new[] { "CandyLand", "PirateCove", "SpookyVille", "Castle", "Lunar", "Circus" }) {
 			Engine.RegisterPrefab("Islands/Dark" + island, null);
+			// Each zone holds its sprites' info, the spots its bubble and particles go to, and the
+			// click area that build mode hides the zone's bubble through.
+			Engine.RegisterPrefab("Islands/" + island, prefab => {
+				foreach (string name in Enum.GetNames(typeof(ZoneType))) {
+					GameObject zone = Engine.PrefabPart(prefab.transform.Find("Island/Zones"), name);
+					zone.AddComponent<ZoneSpriteInfo>();
+					Engine.PrefabPart(zone.transform, "BubbleHotSpot");
+					Engine.PrefabPart(zone.transform, "HotSpot");
+					Engine.PrefabPart(zone.transform, "ClickArea").AddComponent<ZoneClickArea>();
+				}
+			});
 		}
+		Engine.RegisterPrefab("UI/CurrentPlayerStats", bar => {
+			bar.transform.Find("XpBar").gameObject.AddComponent<XpStatus>();
+			bar.transform.Find("DefenseScore").gameObject.AddComponent<DefenseScoreUI>();
+		});
+		Engine.RegisterPrefab("Creature/Red", creature => creature.AddComponent<Creature>());
+		Engine.RegisterPrefab("Wardrobe/Wardrobe", wardrobe => wardrobe.transform.Find("Creature").gameObject.AddComponent<Creature>());
+		Engine.RegisterPrefab("Pachinko/PachinkoMachine", machine => {
+			machine.transform.Find("Dropper").gameObject.AddComponent<Dropper>();
+			machine.transform.Find("Machine/Floor").gameObject.AddComponent<Floor>();
+			machine.transform.Find("Machine/Bucket").gameObject.AddComponent<Bucket>();
+		});
 	}
 
 	public static void Main() {

@@ -45,6 +45,9 @@ namespace UnityEngine {
 		// (no builder: the prefab is art only).
 		public static void RegisterPrefab(string path, Action<GameObject> build) { prefabs[path] = build; }
 
+		// For a prefab's builder: a part that is all there, on which nothing is made up.
+		public static GameObject PrefabPart(Transform parent, string name) { return new GameObject(name, parent, true); }
+
 		internal static void LoadLevel(string name) { pendingLevel = name; }
 
 		// Work finished on another thread comes back on the frame thread.

@@ -33,9 +33,9 @@ public class CreatureProgressTests : GameTest {
 		XpStatus xpBar = UIManager.Instance.currentPlayerBar.xpBar;
 		Assert.Equal(1f, xpBar.Percent);
 
-		Tap("XpStatus/Star/tk2dUIItem");
+		Tap("XpBar/Star/tk2dUIItem");
 		Run(7);
-		Assert.Equal("2", Text("XpStatus/Star/LevelField/Front"));
+		Assert.Equal("2", Text("XpBar/Star/LevelField/Front"));
 		Assert.Equal(new[] { 5, 20 }, new[] { xpBar.xpGainedThisLevel, xpBar.xpForNewLevel });
 		// Two rewards: the bars and the stats wait 1.5 s for each burst.
 		Assert.Equal("20", Text("GemsBar/ValueText"));

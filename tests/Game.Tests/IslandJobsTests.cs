@@ -67,7 +67,7 @@ public class IslandJobsTests : GameTest {
 		Assert.Equal("+10 XP", Text("GenericLabel(Clone)"));
 		Assert.Equal(5, Count("XPParticle"));
 		Assert.True(RunUntil(() => Find("IslandProgressBox(Clone)/ProgressText") != null && Text("IslandProgressBox(Clone)/ProgressText") == "25% Complete"));
-		Assert.True(RunUntil(() => Find("XpStatus/LevelUpText") != null));
+		Assert.True(RunUntil(() => Find("XpBar/LevelUpText") != null));
 		Assert.Equal(0, Engine.ErrorCount);
 	}
 
