@@ -7,10 +7,6 @@ using Xunit;
 
 // Connection errors and reboots, pause and resume, local notifications and downloads.
 public class ConnectionTests : GameTest {
-	static string Text(string path) {
-		return Find(path).GetComponent<tk2dTextMesh>().text;
-	}
-
 	static bool OnPlanet() {
 		return Application.loadedLevelName == "Planet" && GameManager.Instance != null;
 	}
@@ -74,8 +70,7 @@ public class ConnectionTests : GameTest {
 
 	[Fact]
 	public void ZoneUpgradeSchedulesItsNotificationAndLoadingATargetKeepsIt() {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
+		WithoutStartEvents();
 		Server.Player["creatureWoundCount"] = 0;
 		Server.Config["islands"]["CandyLand"]["zones"]["Defense"]["levelBuildDurations"][1] = 600;
 		Start();

@@ -9,13 +9,7 @@ public class CreatureProgressTests : GameTest {
 	static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
 	public CreatureProgressTests() {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
-	}
-
-	static string Text(string path) {
-		GameObject go = Find(path);
-		return go == null ? null : go.GetComponent<tk2dTextMesh>().text;
+		WithoutStartEvents();
 	}
 
 	void TapCreatureOption(string option) {

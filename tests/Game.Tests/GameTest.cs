@@ -52,6 +52,20 @@ public abstract class GameTest : IDisposable {
 		Run(3);
 	}
 
+	// The player without the session-start summary and the gift that come before the action bar.
+	protected void WithoutStartEvents(int pendingGifts = 0) {
+		Server.Player.Remove("eventsSinceLastSession");
+		Server.Player["pendingGifts"] = pendingGifts;
+	}
+
+	// The text on that object: a label's front text or a text mesh's; null if it isn't there.
+	protected static string Text(string path) {
+		GameObject go = Find(path);
+		if (go == null) return null;
+		BasicTextLabel label = go.GetComponents<BasicTextLabel>().FirstOrDefault();
+		return label != null ? label.FrontText.text : go.GetComponent<tk2dTextMesh>().text;
+	}
+
 	protected static void Run(float seconds) {
 		Engine.Run(seconds);
 	}

@@ -15,23 +15,10 @@ public class IslandJobsTests : GameTest {
 		public override int Next(int max) { return index; }
 	}
 
-	// No session popup and no gift in the way, unless a test wants them.
-	void Begin(int pendingGifts = 0) {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = pendingGifts;
-	}
-
 	void Pending(string zone, int secondsLeft) {
 		Server.Player["pendingZoneUpgrade"] = new JsonObject {
 			["endTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + secondsLeft, ["totalDuration"] = 60, ["zoneName"] = zone
 		};
-	}
-
-	static string Text(string path) {
-		GameObject go = Find(path);
-		Assert.True(go != null, "no " + path);
-		BasicTextLabel label = go.GetComponents<BasicTextLabel>().FirstOrDefault();
-		return label != null ? label.FrontText.text : go.GetComponent<tk2dTextMesh>().text;
 	}
 
 	static string Badge(string button) {
@@ -49,7 +36,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void BuildThenFinishLevelsTheZoneAndGivesXp() {
-		Begin();
+		WithoutStartEvents();
 		Start();
 		TapAndRun("ActionButtonBuild(Clone)");
 		Assert.Equal(4, Count("ZoneUpgradeBubble(Clone)"));
@@ -73,7 +60,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void BuildWithTooLittleGoldOpensBuyResources() {
-		Begin();
+		WithoutStartEvents();
 		Server.Player["goldBalance"] = 30;
 		Start();
 		TapAndRun("ActionButtonBuild(Clone)");
@@ -84,7 +71,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void RefusedUpgradeGivesTheGoldBack() {
-		Begin();
+		WithoutStartEvents();
 		Start();
 		TapAndRun("ActionButtonBuild(Clone)");
 		Server.Player["goldBalance"] = 30;
@@ -96,7 +83,7 @@ public class IslandJobsTests : GameTest {
 
 	// A tap on another zone's upgrade button while HQ builds offers to hurry it.
 	void TapHurry(int gems) {
-		Begin();
+		WithoutStartEvents();
 		Pending("HQ", 60);
 		Server.Player["gemsBalance"] = gems;
 		Start();
@@ -123,7 +110,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void GiftWithGoldShowsTheAmount() {
-		Begin(1);
+		WithoutStartEvents(1);
 		Server.Random = new Draw(0);
 		Start();
 		TapAndRun("Island/Gift(Clone)");
@@ -134,7 +121,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void GiftWithABuffShowsItsPopupThenSitsInTheSideBar() {
-		Begin(1);
+		WithoutStartEvents(1);
 		Server.Random = new Draw(6);
 		Start();
 		TapAndRun("Island/Gift(Clone)");
@@ -145,7 +132,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void HealCuresTheWoundForEnergy() {
-		Begin();
+		WithoutStartEvents();
 		Start();
 		TapAndRun("ActionButtonRaid(Clone)");
 		Assert.Equal("5", Text("CreatureHealBubble(Clone)/UpgradeButton/PriceText"));
@@ -158,7 +145,7 @@ public class IslandJobsTests : GameTest {
 	// The bubble shown a second time still answers one tap once.
 	[Fact]
 	public void HealWithTooLittleEnergyOpensOneBuyResourcesPopup() {
-		Begin();
+		WithoutStartEvents();
 		Server.Player["energyBalance"] = 2;
 		Start();
 		TapAndRun("ActionButtonRaid(Clone)");
@@ -171,7 +158,7 @@ public class IslandJobsTests : GameTest {
 
 	[Fact]
 	public void BadgesCountWhatWaitsAndClearWithIt() {
-		Begin();
+		WithoutStartEvents();
 		Server.Player["planets"][0]["zones"]["HQ"] = 1;
 		Start();
 		// The completed achievements are counted every 4 s.
@@ -193,7 +180,7 @@ public class IslandJobsTests : GameTest {
 	// The island stops bobbing while the finished zone is zoomed in, and bobs again after.
 	[Fact]
 	public void IslandBobsAgainAfterTheFinishedZoneIsDeselected() {
-		Begin();
+		WithoutStartEvents();
 		Pending("Defense", -1);
 		Start();
 		Assert.True(RunUntil(() => UserState.CurrentPlayer.pendingZoneUpgrade == null));

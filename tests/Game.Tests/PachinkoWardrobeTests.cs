@@ -9,19 +9,8 @@ public class PachinkoWardrobeTests : GameTest {
 	const string Machine = "PachinkoMachine(Clone)";
 	const string Pirate = "WardrobeItem_Pirate/Button";
 
-	void Begin() {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
-	}
-
-	static string Text(string path) {
-		GameObject go = Find(path);
-		BasicTextLabel label = go.GetComponents<BasicTextLabel>().FirstOrDefault();
-		return label != null ? label.FrontText.text : go.GetComponent<tk2dTextMesh>().text;
-	}
-
 	void OpenPachinko() {
-		Begin();
+		WithoutStartEvents();
 		Start();
 		Tap("ActionButtonMore(Clone)");
 		Run(1);
@@ -87,7 +76,7 @@ public class PachinkoWardrobeTests : GameTest {
 	}
 
 	void OpenWardrobe(int gems, bool ownsPirate = false) {
-		Begin();
+		WithoutStartEvents();
 		Server.Player["creatureLevel"] = 3;
 		Server.Player["gemsBalance"] = gems;
 		if (ownsPirate) {

@@ -3,14 +3,8 @@ using UnityEngine;
 using Xunit;
 
 public class RaidTests : GameTest {
-	static string Text(string path) {
-		GameObject go = Find(path);
-		return go.GetComponents<BasicTextLabel>().Length > 0 ? go.GetComponent<BasicTextLabel>().FrontText.text : go.GetComponent<tk2dTextMesh>().text;
-	}
-
 	void StartOnIsland() {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
+		WithoutStartEvents();
 		Server.Player["creatureWoundCount"] = 0;
 		Start();
 	}

@@ -3,8 +3,7 @@ using Xunit;
 
 public class RouletteStoreTests : GameTest {
 	void StartAndTap(string actionButton) {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
+		WithoutStartEvents();
 		Start();
 		Tap("ActionBar(Clone)/ActionButton" + actionButton + "(Clone)");
 		Run(2);
@@ -17,11 +16,6 @@ public class RouletteStoreTests : GameTest {
 		Tap("Zones/HQ/BubbleHotSpot/ZoneUpgradeBubble(Clone)/UpgradeButton");
 		Run(1);
 		Assert.Equal("2", Text("BuyResourcesPopup(Clone)/BuyButton/BuyButtonText"));
-	}
-
-	static string Text(string path) {
-		GameObject go = Find(path);
-		return go.GetComponents<BasicTextLabel>().Length > 0 ? go.GetComponents<BasicTextLabel>()[0].FrontText.text : go.GetComponents<tk2dTextMesh>()[0].text;
 	}
 
 	[Fact]

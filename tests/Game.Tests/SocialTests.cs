@@ -7,18 +7,12 @@ using Xunit;
 public class SocialTests : GameTest {
 	const string Popup = "FriendsLeaderboardPopup(Clone)/";
 
-	static string Text(string path) {
-		GameObject go = Find(path);
-		return go.GetComponents<BasicTextLabel>().Length > 0 ? go.GetComponent<BasicTextLabel>().FrontText.text : go.GetComponent<tk2dTextMesh>().text;
-	}
-
 	static string[] Texts(string path) {
 		return Engine.ActiveObjects().Where(go => go.name == path.Split('/')[0]).Select(go => go.transform.Find(path.Split('/')[1]).GetComponent<BasicTextLabel>().FrontText.text).ToArray();
 	}
 
 	void StartOnIsland() {
-		Server.Player.Remove("eventsSinceLastSession");
-		Server.Player["pendingGifts"] = 0;
+		WithoutStartEvents();
 		Start();
 	}
 
