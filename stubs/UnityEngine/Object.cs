@@ -307,7 +307,7 @@ namespace UnityEngine {
 				var list = new List<FieldInfo>();
 				for (Type t = type; t != null && t != typeof(Component); t = t.BaseType) {
 					list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-						.Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly
+						.Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly
 							&& !typeof(Delegate).IsAssignableFrom(f.FieldType)));
 				}
 				fields[type] = result = list.ToArray();
@@ -321,7 +321,7 @@ namespace UnityEngine {
 				Type t = f.FieldType;
 				if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
 				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(t));
-				else if (t == typeof(AnimationCurve) || (t.IsClass && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && t.GetConstructor(Type.EmptyTypes) != null)) {
+				else if (t == typeof(AnimationCurve) || (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && t.GetConstructor(Type.EmptyTypes) != null)) {
 					f.SetValue(c, Activator.CreateInstance(t));
 				}
 			}
