@@ -31,6 +31,18 @@ public class RaidTests : GameTest {
 	}
 
 	[Fact]
+	public void NoTargetsSaysSoAndBackReturnsToTheIsland() {
+		Server.Others.Clear();
+		StartOnIsland();
+		Tap("UIManager/ActionBar(Clone)/ActionButtonRaid(Clone)");
+		Assert.True(RunUntil(() => Text("ErrorMessage(Clone)/TitleText") == "No Targets"));
+		Tap("ErrorMessage(Clone)/DismissButton");
+		Run(1);
+		Tap("UIManager/ActionBar(Clone)/ActionButtonBack(Clone)");
+		Assert.True(RunUntil(() => Find("UIManager/ActionBar(Clone)/ActionButtonBuild(Clone)") != null));
+	}
+
+	[Fact]
 	public void RaidShowsTargetsAndDiscardShowsTheNext() {
 		StartOnIsland();
 		OpenTargets();
