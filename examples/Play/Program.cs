@@ -7,9 +7,9 @@ using System.Linq;
 using UnityEngine;
 
 public static class Program {
-	// The game's two scenes, each with its one object, and what prefabs hold that no code makes or
-	// asks for: the creature stats popup's skills and abilities boxes, a skill row's five stars;
-	// the collection's dark islands are art only (no IslandManager).
+	// The game's two scenes, each with its one object, and what the prefabs below hold that no code
+	// of the game makes or asks for: the behaviours on their parts, and the numbers, tags and
+	// positions that stand in for theirs. Prefabs registered with no builder are art only.
 	public static void RegisterScenes() {
 		Engine.RegisterScene("boot", () => new GameObject("BootManager").AddComponent<BootManager>());
 		Engine.RegisterScene("Planet", () => new GameObject("PlanetSceneLoader").AddComponent<PlanetSceneLoader>());
@@ -41,11 +41,44 @@ public static class Program {
 		});
 		Engine.RegisterPrefab("Creature/Red", creature => creature.AddComponent<Creature>());
 		Engine.RegisterPrefab("Wardrobe/Wardrobe", wardrobe => wardrobe.transform.Find("Creature").gameObject.AddComponent<Creature>());
+		// The pachinko board: pegs on a 0.6 grid from (-3, -5.2) up to y 3.2, the dropper (moving
+		// +-3.3) above them, the bucket (sliding +-2) and under it the floor, both triggers, below.
 		Engine.RegisterPrefab("Pachinko/PachinkoMachine", machine => {
 			machine.transform.Find("Dropper").gameObject.AddComponent<Dropper>();
-			machine.transform.Find("Machine/Floor").gameObject.AddComponent<Floor>();
-			machine.transform.Find("Machine/Bucket").gameObject.AddComponent<Bucket>();
+			machine.transform.Find("Dropper").localPosition = new Vector3(0, 4.4f);
+			Trigger(machine.transform.Find("Machine/Floor").gameObject.AddComponent<Floor>(), new Vector3(0, -5.2f), new Vector2(100, 0.6f));
+			Trigger(machine.transform.Find("Machine/Bucket").gameObject.AddComponent<Bucket>(), new Vector3(0, -4.4f), new Vector2(1.2f, 0.4f));
 		});
+		Engine.RegisterPrefab("Pachinko/Ball", ball => {
+			ball.tag = "PachinkoBall";
+			ball.AddComponent<Rigidbody2D>();
+			ball.AddComponent<CircleCollider2D>().radius = 0.15f;
+		});
+		Engine.RegisterPrefab("Pachinko/Peg", peg => {
+			peg.tag = "PachinkoPeg";
+			peg.AddComponent<CircleCollider2D>().radius = 0.25f;
+		});
+		// The ship roams -4..3 and the crosshair, with no gravity, trails it: a tap hits within 1.5
+		// units of the ship, and a round after the tutorial lasts 10 s.
+		Engine.RegisterPrefab("Revenge/RevengeTarget", prefab => {
+			RevengeTarget target = prefab.AddComponent<RevengeTarget>();
+			target.forceMultiplier = 6;
+			target.missileRange = 1.5f;
+			target.spaceshipLeftBound = -4;
+			target.spaceshipRightBound = 3;
+			target.spaceshipTweenMinDuration = 1.5f;
+			target.spaceshipTweenMaxDuration = 3;
+			target.timeLimit = 10;
+			target.followSpeed = 5;
+			prefab.transform.Find("Crosshair").gameObject.AddComponent<Rigidbody2D>().gravityScale = 0;
+		});
+	}
+
+	static void Trigger(Component part, Vector3 position, Vector2 size) {
+		part.transform.localPosition = position;
+		BoxCollider2D box = part.gameObject.AddComponent<BoxCollider2D>();
+		box.size = size;
+		box.isTrigger = true;
 	}
 
 	public static void Main() {

@@ -1,7 +1,7 @@
 // Stand-in for the engine's (UnityEngine) player loop, for the host program that runs the game
-// (examples/Play) and for tests: frames with their messages, coroutines, deferred destroys, scenes
-// (and what prefabs hold) built by the builders the host registers, and the app going to the
-// background.
+// (examples/Play) and for tests: frames with their messages, the 2D physics step, coroutines,
+// deferred destroys, scenes (and what prefabs hold) built by the builders the host registers, and
+// the app going to the background.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -126,6 +126,7 @@ namespace UnityEngine {
 					Send(c, "Start");
 				}
 			}
+			Guard(() => Physics2D.Step(deltaTime));
 			foreach (Component c in now) {
 				if (c.started && !c.destroyed && ((Behaviour)c).isActiveAndEnabled) Send(c, "Update");
 			}

@@ -76,9 +76,11 @@ namespace UnityEngine {
 			return asset;
 		}
 
-		// A plain PPM image ("P3": width, height, maximum value, then r g b for each pixel, top row first).
+		// A plain PPM image ("P3": width, height, maximum value, then r g b for each pixel, top row
+		// first; "#" starts a comment to the line's end).
 		static Texture2D ReadImage(string file) {
-			int[] n = File.ReadAllText(file).Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(int.Parse).ToArray();
+			int[] n = string.Join("\n", File.ReadAllLines(file).Select(line => line.Split('#')[0]))
+				.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(int.Parse).ToArray();
 			Texture2D tex = new Texture2D { w = n[0], h = n[1], pixels = new Color[n[0] * n[1]] };
 			for (int i = 0; i < tex.pixels.Length; i++) {
 				tex.pixels[i] = new Color32((byte)n[3 + 3 * i], (byte)n[4 + 3 * i], (byte)n[5 + 3 * i], 255);

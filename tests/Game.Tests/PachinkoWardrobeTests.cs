@@ -3,8 +3,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// The daily bonus (pachinko) and the wardrobe. No collisions are computed here, so a test raises
-// the messages the physics engine would: a ball caught by the floor or the bucket, a gem hit.
+// The daily bonus (pachinko) and the wardrobe.
 public class PachinkoWardrobeTests : GameTest {
 	const string Machine = "PachinkoMachine(Clone)";
 	const string Pirate = "WardrobeItem_Pirate/Button";
@@ -16,62 +15,52 @@ public class PachinkoWardrobeTests : GameTest {
 		Run(1);
 		Tap("ActionButtonDailyBonus(Clone)");
 		Assert.True(RunUntil(() => Find(Machine + "/Dropper/Ball(Clone)") != null, 10));
-		// The floor and the bucket, as the machine's prefab holds them.
-		Find(Machine).transform.Find("Machine/Floor").GetComponent<Floor>();
-		Find(Machine).transform.Find("Machine/Bucket").GetComponent<Bucket>();
-		Run(0.1f);
+		Run(1);
 	}
 
-	// The ball in the dropper, tagged as its prefab is.
-	static Collider2D Ball() {
+	// Drops the ball at x (screen pixels) and runs until the bucket or the floor has caught it.
+	static void Drop(float x) {
 		GameObject ball = Find(Machine + "/Dropper/Ball(Clone)");
-		ball.tag = "PachinkoBall";
-		return ball.GetComponent<CircleCollider2D>();
-	}
-
-	static void Catch(string catcher) {
-		Find(Machine).transform.Find(catcher).gameObject.SendMessage("OnTriggerEnter2D", Ball());
-		Run(0.1f);
+		Input.SetMouse(true, new Vector3(x, 900));
+		Run(0.5f);
+		Input.SetMouse(false, new Vector3(x, 900));
+		Assert.True(RunUntil(() => ball == null, 30));
 	}
 
 	[Fact]
-	public void PachinkoRoundEndsInCollectedGems() {
+	public void DroppedBallsFallThroughThePegsAndTheRoundEndsInCollectedGems() {
 		OpenPachinko();
 		Peg[] pegs = Find(Machine + "/Peg").GetComponentsInChildren<Peg>();
 		Assert.Equal(66, pegs.Length);
 		Assert.Equal(8, pegs.Count(p => p.gem));
 		Assert.NotNull(Find("BulbsLeft/Bulb(Clone)/BulbOn"));
 
-		Input.SetMouse(true, new Vector3(480, 900));
-		Run(0.5f);
-		Input.SetMouse(false, new Vector3(480, 900));
-		Run(0.1f);
-		Assert.Equal(1.6f, Find(Machine + "/Dropper").transform.localPosition.x, 3);
-		Assert.False(Find(Machine + "/Dropper/Ball(Clone)").GetComponent<Rigidbody2D>().isKinematic);
-
-		pegs.First(p => p.gem).gameObject.SendMessage("OnCollisionEnter2D", new Collision2D { collider = Ball() });
-		Catch("Machine/Floor");
-		Catch("Machine/Floor");
-		Assert.Equal("1 ball left", Text(Machine + "/AmmoText"));
-		Catch("Machine/Floor");
+		for (int i = 0; i < 6 && Find(Machine + "/CollectButton") == null; i++) {
+			Drop(420);
+			Assert.Equal(1.0f, Find(Machine + "/Dropper").transform.localPosition.x, 3);
+			Run(1);
+		}
 		Assert.True(RunUntil(() => Find(Machine + "/CollectButton") != null, 5));
-		Assert.Equal(21, (int)Server.Player["gemsBalance"]);
-		Assert.Equal("1", Text("RewardContainer/GemReward"));
+		int score = int.Parse(Text("RewardContainer/GemReward"));
+		Assert.True(score > 0);
+		Assert.Equal(20 + score, (int)Server.Player["gemsBalance"]);
 
 		Tap(Machine + "/CollectButton");
 		Assert.True(RunUntil(() => Find(Machine) == null && Find("IslandViewManager") != null, 5));
-		Assert.True(RunUntil(() => Text("GemsBar/ValueText") == "21", 5));
+		Assert.True(RunUntil(() => Text("GemsBar/ValueText") == (20 + score).ToString(), 5));
 		Assert.Equal(0, Engine.ErrorCount);
 	}
 
 	[Fact]
 	public void BucketGivesTheBallBack() {
 		OpenPachinko();
-		Catch("Machine/Bucket");
-		Assert.Equal("3 balls left", Text(Machine + "/AmmoText"));
+		string before = null;
+		for (int i = 0; i < 5 && before != Text(Machine + "/AmmoText"); i++) {
+			before = Text(Machine + "/AmmoText");
+			Drop(200);
+		}
+		Assert.Equal(before, Text(Machine + "/AmmoText"));
 		Assert.NotNull(Find(Machine + "/Dropper/Ball(Clone)"));
-		Catch("Machine/Floor");
-		Assert.Equal("2 balls left", Text(Machine + "/AmmoText"));
 		Assert.Equal(0, Engine.ErrorCount);
 	}
 

@@ -99,25 +99,58 @@ public class RaidTests : GameTest {
 		Assert.Equal(0, Engine.ErrorCount);
 	}
 
-	[Fact]
-	public void RevengeHitAfterATutorialMissGetsTheStolenGoldBack() {
+	const string RevengeButton = "RevengeTarget(Clone)/FullscreenButton(Clone)";
+
+	static bool RingRed() {
+		return Find("RevengeTarget(Clone)/Crosshair/CrosshairMedium").GetComponent<tk2dSprite>().color.r > 0;
+	}
+
+	static bool CrosshairFarFromShip() {
+		return Vector3.Distance(Find("RevengeTarget(Clone)/Crosshair/CrosshairMedium").transform.position, Find("RevengeTarget(Clone)/Spaceship").transform.position) > 3;
+	}
+
+	void StartRevenge() {
 		Server.Player["pendingGifts"] = 0;
 		Start();
 		Tap("SessionStartStolenItem(Clone)/RevengeButton");
 		Assert.True(RunUntil(() => Find("Revenge(Clone)/RevengeTarget(Clone)") != null));
+	}
+
+	[Fact]
+	public void RevengeHitAfterATutorialMissGetsTheStolenGoldBack() {
+		StartRevenge();
 		Run(8);
-		Tap("RevengeTarget(Clone)/FullscreenButton(Clone)");
-		Run(9);
-		// No physics moves the crosshair onto the ship here: a wide range makes the next tap a hit.
-		Find("Revenge(Clone)/RevengeTarget(Clone)").GetComponent<RevengeTarget>().missileRange = 100;
-		Tap("RevengeTarget(Clone)/FullscreenButton(Clone)");
-		Assert.True(RunUntil(() => Find("RevengeSucceededPopup(Clone)/messageText") != null));
+		Assert.True(RunUntil(CrosshairFarFromShip, 20));
+		Tap(RevengeButton);
+		Assert.True(RunUntil(() => Text("RevengeOnboardingPopup(Clone)/Bubble/Text")?.StartsWith("^cF00FTRY AGAIN!") == true, 10));
+		Run(3);
+		// The medium ring turns red while a tap would hit; the tutorial plays a miss again.
+		for (int tries = 0; Find("RevengeSucceededPopup(Clone)/messageText") == null; tries++) {
+			Assert.True(tries < 3);
+			Assert.True(RunUntil(RingRed, 20));
+			Tap(RevengeButton);
+			RunUntil(() => Find("RevengeSucceededPopup(Clone)/messageText") != null, 10);
+		}
 		Assert.Equal("You got\n150 BACK!", Text("RevengeSucceededPopup(Clone)/messageText"));
 
 		Tap("RevengeSucceededPopup(Clone)/DoneButton");
 		Assert.True(RunUntil(() => Find("Revenge(Clone)") == null && Find("ActionButtonRaid(Clone)") != null));
 		Assert.Equal("1150", Text("ResourceBars/GoldBar/ValueText"));
 		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void RevengeMissAfterTheTutorialShowsTheFailedPopup() {
+		Server.Player["achievementCounters"]["RevengeSpent"] = 1;
+		StartRevenge();
+		Run(6);
+		Assert.True(RunUntil(CrosshairFarFromShip, 5));
+		Tap(RevengeButton);
+		Assert.True(RunUntil(() => Find("RevengeFailedPopup(Clone)/messageText") != null, 15));
+		Assert.Equal("Blackbeard\n got away!", Text("RevengeFailedPopup(Clone)/messageText"));
+		Tap("RevengeFailedPopup(Clone)/DoneButton");
+		Assert.True(RunUntil(() => Find("Revenge(Clone)") == null && Find("ActionButtonRaid(Clone)") != null));
+		Assert.Equal("1000", Text("ResourceBars/GoldBar/ValueText"));
 	}
 
 	[Fact]
