@@ -186,7 +186,8 @@ public class ZoneUpgradePopup : MonoBehaviour {
 				
 				// Animates the end time to server time over 0.4 s so the bar and timer visibly run
 				// to done instead of jumping.
-				DOTween.To(()=>UserState.CurrentPlayer.pendingZoneUpgrade.endTime, x=> UserState.CurrentPlayer.pendingZoneUpgrade.endTime = x, 
+				PendingZoneUpgrade pending = UserState.CurrentPlayer.pendingZoneUpgrade;
+				DOTween.To(()=>pending.endTime, x=> pending.endTime = x, 
 				           GameState.Instance.EstimatedServerTime, 0.4f);
 			}
 			else

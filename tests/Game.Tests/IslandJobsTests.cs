@@ -70,6 +70,18 @@ public class IslandJobsTests : GameTest {
 	}
 
 	[Fact]
+	public void HurryFromTheBubbleFinishesTheUpgrade() {
+		WithoutStartEvents();
+		Start();
+		TapAndRun("ActionButtonBuild(Clone)");
+		TapAndRun(Defense + "/UpgradeButton");
+		TapAndRun(Defense + "/ProgressBar/HurryButton");
+		Assert.True(RunUntil(() => UserState.CurrentPlayer.currIsland.upgradeLevels[ZoneType.Defense] == 1));
+		Run(1);
+		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
 	public void RefusedUpgradeGivesTheGoldBack() {
 		WithoutStartEvents();
 		Start();
