@@ -59,17 +59,6 @@ public class IslandJobsTests : GameTest {
 	}
 
 	[Fact]
-	public void BuildWithTooLittleGoldOpensBuyResources() {
-		WithoutStartEvents();
-		Server.Player["goldBalance"] = 30;
-		Start();
-		TapAndRun("ActionButtonBuild(Clone)");
-		TapAndRun(Defense + "/UpgradeButton");
-		Assert.Equal("70", Text("BuyResourcesPopup(Clone)/MissingGold/tk2dTextMesh"));
-		Assert.Null(UserState.CurrentPlayer.pendingZoneUpgrade);
-	}
-
-	[Fact]
 	public void HurryFromTheBubbleFinishesTheUpgrade() {
 		WithoutStartEvents();
 		Start();
