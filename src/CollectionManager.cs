@@ -106,7 +106,7 @@ public class CollectionManager : MonoBehaviour {
 		// Adds dimmed preview islands for the ones not reached yet, one per missing slot. A
 		// history of n entries gets previews from index n onward, so the list always holds at
 		// least six islands in total.
-		if (UserState.CurrentPlayer.islandHistory.Count < 2)
+		if (UserState.CurrentPlayer.islandHistory.Count < 1)
 		{
 			GameObject island = (GameObject)Instantiate(Resources.Load("Islands/DarkCandyLand"));
 			island.transform.parent = transform;
@@ -114,7 +114,7 @@ public class CollectionManager : MonoBehaviour {
 			islands.Add(island);
 		}
 		
-		if (UserState.CurrentPlayer.islandHistory.Count < 3)
+		if (UserState.CurrentPlayer.islandHistory.Count < 2)
 		{
 			GameObject island = (GameObject)Instantiate(Resources.Load("Islands/DarkPirateCove"));
 			island.transform.parent = transform;
@@ -122,7 +122,7 @@ public class CollectionManager : MonoBehaviour {
 			islands.Add(island);
 		}
 		
-		if (UserState.CurrentPlayer.islandHistory.Count < 4)
+		if (UserState.CurrentPlayer.islandHistory.Count < 3)
 		{
 			GameObject island = (GameObject)Instantiate(Resources.Load("Islands/DarkSpookyVille"));
 			island.transform.parent = transform;
@@ -130,7 +130,7 @@ public class CollectionManager : MonoBehaviour {
 			islands.Add(island);
 		}
 		
-		if (UserState.CurrentPlayer.islandHistory.Count < 5)
+		if (UserState.CurrentPlayer.islandHistory.Count < 4)
 		{
 			GameObject island = (GameObject)Instantiate(Resources.Load("Islands/DarkCastle"));
 			island.transform.parent = transform;
@@ -138,7 +138,7 @@ public class CollectionManager : MonoBehaviour {
 			islands.Add(island);
 		}
 		
-		if (UserState.CurrentPlayer.islandHistory.Count < 6)
+		if (UserState.CurrentPlayer.islandHistory.Count < 5)
 		{
 			GameObject island = (GameObject)Instantiate(Resources.Load("Islands/DarkLunar"));
 			island.transform.parent = transform;
@@ -146,7 +146,7 @@ public class CollectionManager : MonoBehaviour {
 			islands.Add(island);
 		}
 		
-		if (UserState.CurrentPlayer.islandHistory.Count < 7)
+		if (UserState.CurrentPlayer.islandHistory.Count < 6)
 		{
 			GameObject island = (GameObject)Instantiate(Resources.Load("Islands/DarkCircus"));
 			island.transform.parent = transform;

@@ -138,9 +138,9 @@ public class CreatureProgressTests : GameTest {
 
 		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Down);
 		Assert.Equal("Pirate Cove", Text(title));
-		// Past the islands played come the dimmed previews, titled by their own names.
+		// Past the islands played come the dimmed previews of the islands after them.
 		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Down);
-		Assert.Equal("Pirate's Cove", Text(title));
+		Assert.Equal("Spooky Ville", Text(title));
 		Run(1);
 		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Up);
 		SwipeRecognizer.Raise(FingerGestures.SwipeDirection.Up);
