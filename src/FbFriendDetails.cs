@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A Facebook friend's name and picture; the picture is null until it has loaded.
+/// A Facebook friend's name and picture; nothing loads the picture, so it stays null.
 /// </summary>
 public class FbFriendDetails {
 	public string name;

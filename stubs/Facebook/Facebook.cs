@@ -33,7 +33,7 @@ public static class FB {
 		Engine.Cleared += () => IsInitialized = IsLoggedIn = cancelNextLogin = false;
 	}
 
-	// For tests and the host: the player cancels the next login.
+	// For tests: the player cancels the next login.
 	public static void CancelNextLogin() { cancelNextLogin = true; }
 
 	public static void Init(InitDelegate onInitComplete) {
