@@ -3,11 +3,20 @@ using Xunit;
 
 public class BootTests : GameTest {
 	[Fact]
-	public void BootLogsInAndReachesThePlanetWithThePlayersBalances() {
+	public void BootLogsInAndBringsUpTheHudActionBarAndIsland() {
+		WithoutStartEvents();
 		Start();
 		Assert.Equal("Planet", Application.loadedLevelName);
 		Assert.Equal("1000", Find("ResourceBars/GoldBar/ValueText").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("20", Find("ResourceBars/EnergyBar/ValueText").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("20", Find("ResourceBars/GemsBar/ValueText").GetComponent<tk2dTextMesh>().text);
 		Assert.Equal("Player", Find("CurrentPlayerStats(Clone)/UserNameText/Front").GetComponent<tk2dTextMesh>().text);
+		foreach (string button in new[] { "Build", "Raid", "Spin", "Creature", "More" }) {
+			Assert.NotNull(Find("UIManager/ActionBar(Clone)/ActionButton" + button + "(Clone)"));
+		}
+		Assert.Equal(IslandName.CandyLand, GameManager.Instance.islandView.islandManager.islandName);
+		Assert.NotNull(Find("IslandViewManager/CandyLand(Clone)/Island/Red(Clone)"));
+		Assert.Equal(0, Engine.ErrorCount);
 
 		Singleton<AppStateManager>.Instance.Reboot();
 		Assert.True(RunUntil(() => Application.loadedLevelName == "boot"));
