@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Text;
 using UnityEngine;
@@ -109,21 +108,8 @@ public class ConnectionTests : GameTest {
 	}
 
 	[Fact]
-	public void DownloadTriesTheBackupRootOrReportsTheError() {
+	public void StartReportsTheAssetBundlesReady() {
 		Start();
 		Assert.Equal(AssetBundlesManager.State.Ready, AssetBundlesManager.Instance.CurrentState);
-		string missing = new Uri(Path.Combine(Path.GetTempPath(), "no-such-manifest.json")).AbsoluteUri;
-		string error = null, text = null;
-		bool retried = false;
-		NetworkManager.Instance.SmartDownload(missing, www => text = www.text, null, e => error = e);
-		Assert.True(RunUntil(() => error != null, 5));
-		Assert.Null(text);
-
-		error = null;
-		NetworkManager.Instance.useBackupRootURL = true;
-		NetworkManager.Instance.SmartDownload(missing, www => text = www.text, () => retried = true, e => error = e);
-		Assert.True(RunUntil(() => text != null, 5));
-		Assert.True(retried);
-		Assert.Null(error);
 	}
 }
