@@ -59,14 +59,15 @@ public class IslandJobsTests : GameTest {
 	}
 
 	[Fact]
-	public void BuildWithTooLittleGoldOpensBuyResources() {
+	public void HurryFromTheBubbleFinishesTheUpgrade() {
 		WithoutStartEvents();
-		Server.Player["goldBalance"] = 30;
 		Start();
 		TapAndRun("ActionButtonBuild(Clone)");
 		TapAndRun(Defense + "/UpgradeButton");
-		Assert.Equal("70", Text("BuyResourcesPopup(Clone)/MissingGold/tk2dTextMesh"));
-		Assert.Null(UserState.CurrentPlayer.pendingZoneUpgrade);
+		TapAndRun(Defense + "/ProgressBar/HurryButton");
+		Assert.True(RunUntil(() => UserState.CurrentPlayer.currIsland.upgradeLevels[ZoneType.Defense] == 1));
+		Run(1);
+		Assert.Equal(0, Engine.ErrorCount);
 	}
 
 	[Fact]

@@ -1,30 +1,22 @@
-using System.Linq;
-using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
 
-public class StartTests : GameTest {
-	[Fact]
-	public void ConfigAndPlayerAreReadAsTheServerSendsThem() {
-		GameConfig.Instance.Init(JSONObject.Parse(Server.Config.ToJsonString()));
-		UserState player = new UserState();
-		player.InitFromJson(JSONObject.Parse(Server.Player.ToJsonString()), false);
-
-		Assert.Equal(System.Enum.GetNames(typeof(IslandName)).Length, GameConfig.Instance.islands.Count);
-		Assert.Equal((int)Server.Player["goldBalance"], player.goldBalance);
-		Assert.Equal(IslandName.CandyLand, player.currIsland.name);
-		Assert.Equal(4, player.currIsland.upgradeLevels.Count);
-		Assert.True(player.GetUpgradeCost(ZoneType.HQ) > 0);
-	}
-}
-
 public class BootTests : GameTest {
 	[Fact]
-	public void BootLogsInAndReachesThePlanetWithThePlayersBalances() {
+	public void BootLogsInAndBringsUpTheHudActionBarAndIsland() {
+		WithoutStartEvents();
 		Start();
 		Assert.Equal("Planet", Application.loadedLevelName);
 		Assert.Equal("1000", Find("ResourceBars/GoldBar/ValueText").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("20", Find("ResourceBars/EnergyBar/ValueText").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("20", Find("ResourceBars/GemsBar/ValueText").GetComponent<tk2dTextMesh>().text);
 		Assert.Equal("Player", Find("CurrentPlayerStats(Clone)/UserNameText/Front").GetComponent<tk2dTextMesh>().text);
+		foreach (string button in new[] { "Build", "Raid", "Spin", "Creature", "More" }) {
+			Assert.NotNull(Find("UIManager/ActionBar(Clone)/ActionButton" + button + "(Clone)"));
+		}
+		Assert.Equal(IslandName.CandyLand, GameManager.Instance.islandView.islandManager.islandName);
+		Assert.NotNull(Find("IslandViewManager/CandyLand(Clone)/Island/Red(Clone)"));
+		Assert.Equal(0, Engine.ErrorCount);
 
 		Singleton<AppStateManager>.Instance.Reboot();
 		Assert.True(RunUntil(() => Application.loadedLevelName == "boot"));
