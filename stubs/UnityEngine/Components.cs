@@ -157,12 +157,16 @@ namespace UnityEngine {
 			foreach (Rigidbody2D b in bodies) b.force = Vector2.zero;
 			float fastest = moving.Select(b => b.velocity.magnitude).DefaultIfEmpty(0).Max();
 			int steps = Mathf.Max(1, Mathf.CeilToInt(fastest * dt / MaxMove));
+			// Who is attached to which body is looked up once a step; a collider switched off during
+			// the step drops out at once.
+			List<Collider2D> live = colliders.Where(c => c.live).ToList();
+			var own = moving.ToDictionary(b => b, b => live.Where(c => c.attachedRigidbody == b).ToList());
 			for (int i = 0; i < steps; i++) {
 				foreach (Rigidbody2D b in moving) {
 					if (b.destroyed || b.isKinematic || !b.gameObject.activeInHierarchy) continue;
 					b.transform.position += (Vector3)(b.velocity * (dt / steps));
-					foreach (Collider2D mine in colliders.Where(c => c.live && c.attachedRigidbody == b).ToList()) {
-						foreach (Collider2D other in colliders.Where(c => c.live && c.attachedRigidbody != b).ToList()) {
+					foreach (Collider2D mine in own[b]) {
+						foreach (Collider2D other in live.Except(own[b]).ToList()) {
 							if (mine.live && other.live) Touch(b, mine, other);
 						}
 					}
