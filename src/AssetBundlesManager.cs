@@ -39,6 +39,7 @@ public class AssetBundlesManager : MonoBehaviour
 		}
 	}
 	private Dictionary<string, int> remoteFileVersions;
+	private int pendingDownloads;
 	
 	private static AssetBundlesManager instance;
 	public static AssetBundlesManager Instance
@@ -72,12 +73,9 @@ public class AssetBundlesManager : MonoBehaviour
 	{
         Debug.Log("folderName: "+folderName);
         Debug.Log(fileVersions[folderName]);
-        // The first character of the folder name is dropped for the directory, while the file name
-        // keeps the whole name.
-        string foldername = Path.Combine(directory, folderName.Remove(0, 1));
-        // The version always comes from the "placeholder_bundle_name" entry, not from folderName;
-        // a missing key throws outside the try block, and so does the lookup above.
-        string filename = Path.Combine(foldername, folderName + "_v" + fileVersions["placeholder_bundle_name"] + ".assetbundle");
+        // A folder with no version throws outside the try block, at the lookup above.
+        string foldername = Path.Combine(directory, folderName);
+        string filename = Path.Combine(foldername, folderName + "_v" + fileVersions[folderName] + ".assetbundle");
         filename = filename.Replace("\\", "/");
         Debug.Log(filename);
 
@@ -91,6 +89,7 @@ public class AssetBundlesManager : MonoBehaviour
                 Debug.Log("loading ab");
             }
             AssetBundle bundle = www.assetBundle;
+            www.Dispose();
 
 
 
@@ -129,13 +128,12 @@ public class AssetBundlesManager : MonoBehaviour
 			{
 				JSONObject manifestJSON = JSONObject.Parse(www.text);
 				string remotePlatformString = manifestJSON.GetString("ActiveBundle");
-				// The active bundle name from the manifest is appended to the root URL, so every
-				// call after the first appends it again.
-				remoteRootURL += remotePlatformString + "/";
-				remoteRootURL = remoteRootURL.Replace(
+				// The bundles lie under the manifest's active bundle name; the root URL itself is kept
+				// for the next download.
+				string bundlesRootURL = (remoteRootURL + remotePlatformString + "/").Replace(
 					PlatformSetup.Instance.CustomPlatformString.ToLower(),
 					PlatformSetup.Instance.ServerPlatformString.ToLower());
-				Debug.Log("Assets remote root: " + remoteRootURL);
+				Debug.Log("Assets remote root: " + bundlesRootURL);
 				JSONArray remoteFiles = manifestJSON.GetArray("Files");
 				for (int i = 0; i < remoteFiles.Length; i++)
 				{
@@ -184,12 +182,13 @@ public class AssetBundlesManager : MonoBehaviour
                         Debug.Log(foldername);
                         Debug.Log(filename);
 
-                        // One coroutine is started per missing file, and each one calls
-                        // OnFilesReady when it finishes, whether or not it succeeded.
+                        // One coroutine is started per missing file; the last one to finish calls
+                        // OnFilesReady, whether or not it succeeded.
                         if (!System.IO.File.Exists(filename))
 						{
 							Directory.CreateDirectory(foldername);
-							StartCoroutine(DownloadWWW(remoteRootURL + folder + "/" + folder + "_v" + fileVersions[folder] + ".assetbundle", filename));  
+							pendingDownloads++;
+							StartCoroutine(DownloadWWW(bundlesRootURL + folder + "/" + folder + "_v" + fileVersions[folder] + ".assetbundle", filename));  
 						}
 					}
 				}
@@ -211,7 +210,10 @@ public class AssetBundlesManager : MonoBehaviour
 		{
 			System.IO.File.WriteAllBytes(toFilename, www.bytes);
 		}
-		OnFilesReady();		
+		if (--pendingDownloads == 0)
+		{
+			OnFilesReady();
+		}
 	}
 	
 	/// <summary>

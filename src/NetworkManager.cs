@@ -335,14 +335,15 @@ public class NetworkManager : Singleton<NetworkManager> {
 			GameState.Instance.UpdateWithNetworkResponse(info2);
 			if (info2.IsSuccessful){
 				// Updated local user state with new user state
-				Debug.Log("Request completed successfully\n" + responseJson);
+				// A reply that carries the user token is not written to the log.
+				Debug.Log("Request completed successfully\n" + (info2.ResponseData.ContainsKey("userToken") ? "" : responseJson.ToString()));
 				UserState.CurrentPlayer.InitFromJson(info2.ResponseData.GetObject("userState"), true);
 				PlayerPrefs.SetString("userID", UserState.CurrentPlayer.userID);
 				
 				if (info2.ResponseData.ContainsKey("userToken")){
 					// Store user token.
 					string userToken = info2.ResponseData.GetString("userToken");
-					Debug.Log("settings user token to " + userToken);
+					Debug.Log("settings user token");
 					PlayerPrefs.SetString("userToken", userToken);
 					UserState.CurrentPlayer.userToken = userToken;
 				}

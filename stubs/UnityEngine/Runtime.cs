@@ -174,8 +174,8 @@ namespace UnityEngine {
 
 	public class AssetBundle : Object { }
 
-	// A download of a URL (http or file), done when its bytes or its error are in.
-	public class WWW {
+	// A download of a URL (http or file), done when its bytes or its error are in; Dispose lets its bytes go.
+	public class WWW : IDisposable {
 		static HttpClient client = new HttpClient();
 		public bool isDone { get; private set; }
 		public string error { get; private set; }
@@ -202,5 +202,7 @@ namespace UnityEngine {
 				Engine.EndAsync();
 			});
 		}
+
+		public void Dispose() { bytes = null; }
 	}
 }

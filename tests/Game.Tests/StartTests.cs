@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -5,8 +7,12 @@ public class BootTests : GameTest {
 	[Fact]
 	public void BootLogsInAndBringsUpTheHudActionBarAndIsland() {
 		WithoutStartEvents();
-		Start();
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try { Start(); } finally { Console.SetOut(console); }
 		Assert.Equal("Planet", Application.loadedLevelName);
+		Assert.DoesNotContain(UserState.CurrentPlayer.userToken, log.ToString());
 		Assert.Equal("1000", Find("ResourceBars/GoldBar/ValueText").GetComponent<tk2dTextMesh>().text);
 		Assert.Equal("20", Find("ResourceBars/EnergyBar/ValueText").GetComponent<tk2dTextMesh>().text);
 		Assert.Equal("20", Find("ResourceBars/GemsBar/ValueText").GetComponent<tk2dTextMesh>().text);
