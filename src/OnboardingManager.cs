@@ -103,8 +103,8 @@ public class OnboardingManager
     }
 
     /// <summary>
-    /// Creates the popup on first use, or reuses it and only swaps the text. Requires the overlay
-    /// to exist, since it is read without a null check. A null text hides the presenter and bubble.
+    /// Creates the popup on first use, or reuses it and only swaps the text. A null text hides the
+    /// presenter and bubble.
     /// </summary>
     private void ShowPopup(string text, PresentorAnchor anchor, Vector2 offset, bool showTapText = false)
     {
@@ -202,14 +202,14 @@ public class OnboardingManager
             speechBubble.SetActive(false);
         }
 
-        GameObject overlayObj = overlay.transform.Find("Overlay").gameObject;
-        GameObject holeObj = overlay.transform.Find("Hole").gameObject;
-        GameObject holeRectObj = overlay.transform.Find("HoleRect").gameObject;
-
         // Fades in the dimming only when it is hidden, so steps shown back to back do not flash
-        // it.
-        if (!overlayObj.activeInHierarchy)
+        // it. A story that removes the overlay shows its first step without one.
+        if (overlay != null && !overlay.transform.Find("Overlay").gameObject.activeInHierarchy)
         {
+            GameObject overlayObj = overlay.transform.Find("Overlay").gameObject;
+            GameObject holeObj = overlay.transform.Find("Hole").gameObject;
+            GameObject holeRectObj = overlay.transform.Find("HoleRect").gameObject;
+
             overlayObj.SetActive(true);
             List<SpriteRenderer> overlayObjs = new List<SpriteRenderer>();
             overlayObjs.Add(overlayObj.GetComponent<SpriteRenderer>());

@@ -70,4 +70,20 @@ public class TutorialTests : GameTest {
 		Tap("OnboardingCollider(Clone)");
 		Assert.Equal("Hi Player", Bubble());
 	}
+
+	// The next story takes the overlay away; its first step shows at once and adds one back.
+	[Fact]
+	public void NextStoryWithoutTheOverlayShowsItsFirstStep() {
+		Server.Config["onboarding"] = JsonNode.Parse("{\"FirstStory\": \"S\", \"S\": {\"NextStory\": \"T\", \"steps\": [" +
+			"{\"userAction\": \"Click\", \"triggerOnScreen\": \"IslandView\", \"text\": \"Hello\"}]}, \"T\": {\"removeOverlay\": true, \"steps\": [" +
+			"{\"userAction\": \"Click\", \"text\": \"Again\", \"addOverlay\": true}]}}");
+		Start(true);
+		Assert.True(RunUntil(() => Bubble() == "Hello"));
+		Tap("OnboardingCollider(Clone)");
+		Assert.True(RunUntil(() => Bubble() == "Again", 2));
+		Tap("OnboardingCollider(Clone)");
+		Run(1);
+		Assert.Equal("Completed", PlayerPrefs.GetString("OnboardingStory"));
+		Assert.Equal(0, Engine.ErrorCount);
+	}
 }
