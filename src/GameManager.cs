@@ -123,8 +123,9 @@ public class GameManager : MonoBehaviour {
 
   private void GoToTargetSelect(ScreenData screenData) {
     GameObject targetSelectObj = new GameObject("TargetSelectManager");
-    targetSelect = targetSelectObj.AddComponent<TargetSelectManager>();
-    Utils.DelayedCall(transform, 0.7f, () => targetSelect.Show((TargetScreenData)screenData));
+    TargetSelectManager manager = targetSelectObj.AddComponent<TargetSelectManager>();
+    targetSelect = manager;
+    Utils.DelayedCall(transform, 0.7f, () => manager.Show((TargetScreenData)screenData));
   }
 
   private void GoToRaidScreen(ScreenData screenData) {

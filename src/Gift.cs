@@ -81,6 +81,12 @@ public class Gift : MonoBehaviour
     {
 		openGiftStarted = false;
 		var receivePrize = false;
+		// The bobbing sped up by the tap goes back to its speed, whatever the answer.
+		var tweens = DOTween.TweensByTarget(transform);
+		if (tweens != null) {
+			foreach (Tweener tween in tweens)
+				tween.timeScale = 1.0f;
+		}
 		if (response.IsSuccessful)
 		{
 			JSONObject gift = response.ResponseData.GetObject("gift");
@@ -150,12 +156,6 @@ public class Gift : MonoBehaviour
 					popup.OnCloseCallback = closeCallback;
 					popup.Show(gift, roulette);
 					break;
-			}
-
-			var tweens = DOTween.TweensByTarget(transform);
-			if (tweens != null) {
-				foreach (Tweener tween in tweens)
-					tween.timeScale = 1.0f;
 			}
 
 			// The gift is destroyed only on success; on failure it stays so the player can tap

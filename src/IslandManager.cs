@@ -26,8 +26,8 @@ public class IslandManager : MonoBehaviour
 	{
 		selectedZone = null;
 		island = transform.Find("Island").gameObject;
-		// Stores this object's scale, which is what deselecting restores to the inner island.
-		originalIslandScale = transform.localScale;
+		// Stores the inner island's scale, which deselecting restores.
+		originalIslandScale = island.transform.localScale;
 
 		zones = new Dictionary<ZoneType, Transform>();
 		zones[ZoneType.Attack]          = island.transform.Find("Zones/Attack");
