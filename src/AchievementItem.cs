@@ -103,7 +103,7 @@ public class AchievementItem : MonoBehaviour {
 
       Utils.TweenButtonClicked(collectButton);
 
-      // Automatic UI updates are switched back on two seconds after a successful reply.
+      // Automatic UI updates are switched back on two seconds after the reply.
       UIManager.Instance.DisableAutomaticUIUpdates();
       Singleton<NetworkManager>.Instance.CollectAchievementReward(achievementConfig.id, AchievementCollectionComplete);
       GameOpsUtils.ReportEvent("achievement_completed", "achievement_id", achievementConfig.id);
@@ -113,13 +113,12 @@ public class AchievementItem : MonoBehaviour {
   void AchievementCollectionComplete(NetworkResponse response) {
     // Cleared on any reply so that a failed request can be retried.
     collectStarted = false;
+    UIManager.Instance.transform.DelayedCall(2, UIManager.Instance.EnableAutomaticUIUpdates);
     if (response.IsSuccessful) {
       // No more than ten particles are spawned whatever the prize, so a prize of 250 shows 10.
       int resourceCount = Mathf.Clamp(achievementConfig.prizeAmount, 0, 10);
       ResourceParticleSpawner.SpawnResourceParticles(achievementConfig.prizeType, resourceCount, prizeContainer.transform.position,
         UIManager.Instance.GetResourceDefaultTargetPosition(achievementConfig.prizeType), 0f, 1f, 1f);
-
-      UIManager.Instance.transform.DelayedCall(2, UIManager.Instance.EnableAutomaticUIUpdates);
 
       // The row becomes a checkmark and the popup is notified only once player state records the
       // collection.

@@ -100,7 +100,8 @@ public class BuyResourcesPopup : MonoBehaviour
 	
 	void CloseButtonClicked()
 	{
-		if (buyResourcesCanceledCallback != null)
+		// While a purchase is pending its reply closes the popup, so nothing is cancelled.
+		if (buttonsEnabled && buyResourcesCanceledCallback != null)
 			buyResourcesCanceledCallback();
 		
 		Close();

@@ -39,6 +39,8 @@ public class Overlay : MonoBehaviour {
 		} else {
 			(GetComponent<Collider> () as BoxCollider).size = Vector3.zero;
 		}
+		// A fade-out still running is stopped, so its end does not hide this overlay again.
+		sprite.DOKill();
 		sprite.DOColor(new Color (0, 0, 0, opacity), 0.5f).SetEase (Ease.OutExpo).SetUpdate(true);
 
 		this.closeCallback = closeCallback;

@@ -719,7 +719,15 @@ public class UIManager : MonoBehaviour
     {
         if (spinner)
         {
-            PopPopup();
+            // A popup pushed after the spinner stays; the spinner leaves the list from where it is.
+            if (popups.IndexOf(spinner) == popups.Count - 1)
+            {
+                PopPopup();
+            }
+            else
+            {
+                popups.Remove(spinner);
+            }
             Destroy(spinner);
             spinner = null;
         }

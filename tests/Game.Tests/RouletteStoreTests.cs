@@ -90,11 +90,26 @@ public class RouletteStoreTests : GameTest {
 	public void BuyingMissingGoldPaysGemsAndRetriesTheUpgrade() {
 		UpgradeHqShortOfGold();
 		Tap("BuyResourcesPopup(Clone)/BuyButton");
+		Tap("BuyResourcesPopup(Clone)/CloseButton"); // the buy is on its way: the reply closes it
 		Run(3);
 
 		Assert.Null(Find("BuyResourcesPopup(Clone)"));
 		Assert.Equal(18, UserState.CurrentPlayer.gemsBalance);
 		Assert.Equal(0, UserState.CurrentPlayer.goldBalance);
 		Assert.Equal(ZoneType.HQ, UserState.CurrentPlayer.pendingZoneUpgrade.zoneName);
+	}
+
+	// The server refuses the gems: the popup goes, its error comes at once, and a tap beside it closes it.
+	[Fact]
+	public void RefusedBuyShowsTheErrorOverTheDimmedIsland() {
+		UpgradeHqShortOfGold();
+		Server.Player["gemsBalance"] = 1;
+		Tap("BuyResourcesPopup(Clone)/BuyButton");
+		Assert.True(RunUntil(() => Find("ErrorMessage(Clone)/MessageText") != null));
+		Assert.Equal("not_enough_gems", Text("ErrorMessage(Clone)/MessageText"));
+		Run(1);
+		Tap("UIManager/Overlay(Clone)");
+		Run(1);
+		Assert.Null(Find("ErrorMessage(Clone)"));
 	}
 }

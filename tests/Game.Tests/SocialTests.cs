@@ -104,6 +104,14 @@ public class SocialTests : GameTest {
 		OpenFromMore("Achievements");
 		Assert.True(RunUntil(() => Find("AchievementItem_hq_level_1/CollectButton") != null));
 		Assert.Equal(new[] { "Missions To Collect", "Active Missions" }, Texts("AchievementsSeperatorItem(Clone)/BasicTextLabel"));
+		// A refused collect leaves the bars updating.
+		Server.Player["planets"][0]["zones"]["HQ"] = 0;
+		Tap("AchievementItem_hq_level_1/CollectButton");
+		Run(3);
+		UserState.CurrentPlayer.gemsBalance = 7;
+		Run(2);
+		Assert.Equal("7", Text("ResourceBars/GemsBar/ValueText"));
+		Server.Player["planets"][0]["zones"]["HQ"] = 1;
 		Tap("AchievementItem_hq_level_1/CollectButton");
 		Assert.True(RunUntil(() => Texts("AchievementsSeperatorItem(Clone)/BasicTextLabel").Contains("Completed Missions")));
 		Assert.Equal(new[] { "Active Missions", "Completed Missions" }, Texts("AchievementsSeperatorItem(Clone)/BasicTextLabel"));
