@@ -32,8 +32,8 @@ public class BuffDisplay : MonoBehaviour {
 
             if (delta >= 0)
             {
-                int hours = (int)Mathf.RoundToInt(delta / 3600);
-                int minutes = (int)Mathf.RoundToInt((delta - (hours * 3600)) / 60);
+                int hours = (int)Mathf.FloorToInt(delta / 3600);
+                int minutes = (int)Mathf.FloorToInt((delta - (hours * 3600)) / 60);
                 int seconds = (int)Mathf.RoundToInt(delta - (hours * 3600) - (minutes * 60));
 
                 if (hours > 0)

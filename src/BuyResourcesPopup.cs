@@ -37,7 +37,7 @@ public class BuyResourcesPopup : MonoBehaviour
 		if (MissingGold == 0) {
 			missingGoldObject.SetActive(false);
 			missingEnergyObject.transform.position = new Vector3(missingEnergyObject.transform.position.x, 0f);
-			missingEnergyObject.GetComponentInChildren<tk2dTextMesh>().text = missingEnergy.ToString();
+			missingEnergyObject.GetComponentInChildren<tk2dTextMesh>().text = MissingEnergy.ToString();
 			transform.Find("TitleText").GetComponent<tk2dTextMesh>().text = GameConfig.Instance.strings["BuyResourcesTitleNotEnoughEnergy"];
 		}
 		else if (MissingEnergy == 0) {

@@ -76,6 +76,8 @@ public class EnterNamePopup : MonoBehaviour
         // Names need at least 4 characters; "abc" shows the warning, "abcd" is accepted.
         if (textInput.Text.Length > 3)
         {
+            // Taken off so a second tap during the slide-out sends no second name.
+            doneButton.OnClick -= OnDoneClicked;
             Hide();
             OnNameEntered(textInput.Text);
         }

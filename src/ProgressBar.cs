@@ -68,9 +68,11 @@ public class ProgressBar : MonoBehaviour {
 		get { return value; }
 		set {
             // Setting Value jumps immediately with no animation, while AnimatedValue tweens
-            // towards the target.
+            // towards the target; a tween still running is stopped and the target follows.
+			DOTween.Kill(this);
             this.value = value;
 			this.animatedValue = value;
+			this.targetValue = value;
 
 			UpdateProgress();
 		}
@@ -83,8 +85,8 @@ public class ProgressBar : MonoBehaviour {
 			if (value != targetValue) {
 				targetValue = value;
 				
-				DOTween.To(()=> this.value, x=> this.value = x, value, animationDuration).SetEase (Ease.OutCirc);
-				DOTween.To(()=> this.animatedValue, x=> this.animatedValue = x, value, animationDuration).SetEase (Ease.OutCirc);
+				DOTween.To(()=> this.value, x=> this.value = x, value, animationDuration).SetEase (Ease.OutCirc).SetId(this);
+				DOTween.To(()=> this.animatedValue, x=> this.animatedValue = x, value, animationDuration).SetEase (Ease.OutCirc).SetId(this);
 
 				UpdateProgress();
 			}

@@ -211,11 +211,14 @@ public class UIManager : MonoBehaviour
         homeIslandBackground.gameObject.SetActive(true);
 
         tk2dSprite daySkySprite = homeIslandBackground.GetComponent<tk2dSprite>();
+        // A crossfade still running the other way is stopped, so its end does not hide this sky.
+        daySkySprite.DOKill();
         daySkySprite.DOColor(new Color(1f, 1f, 1f, 1f), 0.7f);
 
         tk2dSprite nightSkySprite = targetSelectBackground.GetComponent<tk2dSprite>();
         // Fading the night sky out over 0.7 s while the day sky fades in; it is deactivated only
         // after the tween ends, so the crossfade stays visible.
+        nightSkySprite.DOKill();
         nightSkySprite.DOColor(new Color(1f, 1f, 1f, 0f), 0.7f).OnComplete(() =>
         {
             targetSelectBackground.gameObject.SetActive(false);
@@ -227,9 +230,11 @@ public class UIManager : MonoBehaviour
         targetSelectBackground.gameObject.SetActive(true);
 
         tk2dSprite nightSkySprite = targetSelectBackground.GetComponent<tk2dSprite>();
+        nightSkySprite.DOKill();
         nightSkySprite.DOColor(new Color(1f, 1f, 1f, 1f), 0.7f);
 
         tk2dSprite daySkySprite = homeIslandBackground.GetComponent<tk2dSprite>();
+        daySkySprite.DOKill();
         daySkySprite.DOColor(new Color(1f, 1f, 1f, 0f), 0.7f).OnComplete(() =>
         {
             homeIslandBackground.gameObject.SetActive(false);
@@ -387,16 +392,16 @@ public class UIManager : MonoBehaviour
         if (blurFilters.Length > 0)
         {
             DOTween.Kill("blurTween");
-            // If blur is already on, the fade-out is killed and the current blur size is kept
-            // rather than restarted.
+            // If blur is already on (a fade-out may still run), it fades in from its current size
+            // rather than from zero.
             if (!blurFilters[0].enabled)
             {
                 blurFilters[0].enabled = true;
                 blurFilters[0].blurSize = 0;
-                DOTween.To(() => blurFilters[0].blurSize, x => blurFilters[0].blurSize = x, 3.5f, 0.1f)
-                        .SetEase(Ease.Linear)
-                        .SetId("blurTween");
             }
+            DOTween.To(() => blurFilters[0].blurSize, x => blurFilters[0].blurSize = x, 3.5f, 0.1f)
+                    .SetEase(Ease.Linear)
+                    .SetId("blurTween");
         }
 
     }
