@@ -51,6 +51,7 @@ public class RaidManager : MonoBehaviour
 		raidState = RaidState.Init;
 
 		GameObject overlayObj = Instantiate(Resources.Load("Raid/RaidResultOverlay")) as GameObject;
+		overlayObj.transform.parent = transform;
 		overlay = overlayObj.GetComponent<tk2dSprite>();
 		// The overlay starts fully transparent. The result popup fades it to 0.25 alpha, and
 		// leaving or retrying fades it back to 0.
@@ -152,12 +153,17 @@ public class RaidManager : MonoBehaviour
 			// rebuild it with the new target's defence value.
 			Destroy(attackBarObj);
 			attackBarObj = null;
+			raidState = RaidState.Init;
 			RetryRaid();
 		}
 	}
 
 	private void DoneButtonClicked()
 	{
+		if (raidState == RaidState.Dismissed)
+		{
+			return;
+		}
 		raidState = RaidState.Dismissed;
 		if (!UserState.CurrentPlayer.tutorialCompleted && !raidResultData.raidSucceeded)
 		{
@@ -337,6 +343,13 @@ public class RaidManager : MonoBehaviour
 
 	private void RaidCompleteCallback(NetworkResponse response)
 	{
+		if (!response.IsSuccessful)
+		{
+			ErrorMessage.Display("Error", response.FailureReason, null);
+			GameManager.Instance.GoToScreen(ScreenType.IslandView, null);
+			Dismiss();
+			return;
+		}
 		// Completed is what allows the tutorial retry tap in OnFullscreenButtonClick.
 		raidState = RaidState.Completed;
 
@@ -523,6 +536,7 @@ public class RaidManager : MonoBehaviour
 			ErrorMessage.Display("Raid Failed", response.FailureReason, "Ok");
 			// On failure the previous result popup stays up, and the player can tap again to
 			// retry.
+			raidState = RaidState.Completed;
 			return;
 		}
 		RaidScreenData data = new RaidScreenData();

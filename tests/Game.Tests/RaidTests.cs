@@ -16,17 +16,19 @@ public class RaidTests : GameTest {
 	}
 
 	// The first target (Blackbeard, 300 gold) is raided; the bar's three stops hit at least 1 each.
-	void RaidFirstTarget(int targetHealth) {
+	// A target gone before the end has the server refuse the raid's completion.
+	void RaidFirstTarget(int targetHealth, bool targetGone = false) {
 		Server.Others[0]["health"] = targetHealth;
 		StartOnIsland();
 		OpenTargets();
 		Tap("TargetStats(Clone)/bubbleContainer/TargetButtonRaid");
 		Assert.True(RunUntil(() => Find("RaidManager/FullscreenButton(Clone)") != null));
+		if (targetGone) Server.Others.RemoveAt(0);
 		for (int round = 0; round < 3; round++) {
 			Run(3);
 			Tap("RaidManager/FullscreenButton(Clone)");
 		}
-		Assert.True(RunUntil(() => Find("RaidResultPopup(Clone)/DoneButton") != null));
+		Assert.True(RunUntil(() => Find(targetGone ? "ErrorMessage(Clone)/MessageText" : "RaidResultPopup(Clone)/DoneButton") != null));
 		Run(8);
 	}
 
@@ -83,6 +85,15 @@ public class RaidTests : GameTest {
 		Assert.Equal(1000, UserState.CurrentPlayer.goldBalance);
 		Assert.Equal("1000", Text("ResourceBars/GoldBar/ValueText"));
 		Assert.Equal(0, Engine.ErrorCount);
+	}
+
+	[Fact]
+	public void RefusedRaidCompletionSaysSoAndReturnsToTheIsland() {
+		RaidFirstTarget(0, true);
+		Assert.Equal("target_not_found", Text("ErrorMessage(Clone)/MessageText"));
+		Assert.Null(Find("RaidManager"));
+		Assert.NotNull(Find("UIManager/ActionBar(Clone)/ActionButtonRaid(Clone)"));
+		Assert.Equal("1000", Text("ResourceBars/GoldBar/ValueText"));
 	}
 
 	[Fact]
