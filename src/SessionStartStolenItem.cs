@@ -38,8 +38,10 @@ public class SessionStartStolenItem : MonoBehaviour {
 	private void OnRevengeClicked() {
 		Utils.TweenButtonClicked(revengeButton.transform);
 
-		// Unhooked so repeated taps cannot start a second revenge request.
+		// Unhooked so repeated taps cannot start a second revenge request, and discard cannot close
+		// the prompt under the pending reply.
 		revengeButton.OnClick -= OnRevengeClicked; // disable button so it stays animated until popup closes
+		discardButton.OnClick -= OnDiscardClicked;
 
 		GameManager.Instance.islandView.HidePlanet();
 		NetworkManager.Instance.InitiateRevenge(UserState.CurrentPlayer.eventsSinceLastSession.goldStolenByUserId, UserState.CurrentPlayer.eventsSinceLastSession.goldStolenByUserName, OnInitiateRevengeCompleted);

@@ -120,11 +120,14 @@ public class RaidTests : GameTest {
 		return Vector3.Distance(Find("RevengeTarget(Clone)/Crosshair/CrosshairMedium").transform.position, Find("RevengeTarget(Clone)/Spaceship").transform.position) > 3;
 	}
 
-	void StartRevenge() {
+	// A discard tap before the reply comes too late: the revenge goes on, with no island bar over it.
+	void StartRevenge(bool thenDiscard = false) {
 		Server.Player["pendingGifts"] = 0;
 		Start();
 		Tap("SessionStartStolenItem(Clone)/RevengeButton");
+		if (thenDiscard) Tap("SessionStartStolenItem(Clone)/CloseButton");
 		Assert.True(RunUntil(() => Find("Revenge(Clone)/RevengeTarget(Clone)") != null));
+		Assert.Null(Find("ActionButtonRaid(Clone)"));
 	}
 
 	[Fact]
@@ -153,7 +156,7 @@ public class RaidTests : GameTest {
 	[Fact]
 	public void RevengeMissAfterTheTutorialShowsTheFailedPopup() {
 		Server.Player["achievementCounters"]["RevengeSpent"] = 1;
-		StartRevenge();
+		StartRevenge(true);
 		Run(6);
 		Assert.True(RunUntil(CrosshairFarFromShip, 5));
 		Tap(RevengeButton);
