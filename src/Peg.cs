@@ -104,6 +104,7 @@ public class Peg : MonoBehaviour {
 		// Bumpers never break, and active pegs are left alone, so only broken pegs regrow.
 		if (!bumper && !gameObject.activeSelf) {
 			gameObject.SetActive(true);
+			GetComponent<CircleCollider2D>().enabled = true;
 			sprite.SetActive(true);
 			transform.localScale = Vector3.zero;
 			transform.DOScale(Vector3.one * pegScale, 1f).SetEase(Ease.OutElastic)

@@ -56,7 +56,7 @@ public class Piston : MonoBehaviour {
 
 	void OnMouseUp() {
 		mouseDown = false;
-		mouseUp = true;
+		mouseUp = ball != null;
 	}
 
 	void OnCollisionEnter2D(Collision2D collision) {

@@ -18,10 +18,9 @@ public class Roulette : MonoBehaviour {
 	
 	private Vector3 ShowPosition = new Vector3(-0.1f, 2f);
 	/// <summary>
-	/// This is read when the object is created, so tk2dCamera.Instance must already exist at that
-	/// point.
+	/// Set in Awake, from the tk2d camera's screen width.
 	/// </summary>
-	private Vector3 HidePosition = new Vector3(-tk2dCamera.Instance.ScreenExtents.width, 2f);
+	private Vector3 HidePosition;
 	
 	private float slotSectorAngle;
 	
@@ -66,6 +65,7 @@ public class Roulette : MonoBehaviour {
 	
 	private void Awake() {
 		transform.Translate(Vector3.left * tk2dCamera.Instance.ScreenExtents.width);
+		HidePosition = new Vector3(-tk2dCamera.Instance.ScreenExtents.width, 2f);
 		
 		gemStoreOpen = false;
 		

@@ -17,12 +17,12 @@ public class Sparks : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		// Only counts down once the last burst hides the sprite; timer staying 0 while playing
-		// means no new burst starts.
+		// Only counts down once the last burst hides the sprite; while a burst still has loops
+		// left, no new burst starts.
 		if (timer > 0) {
 			timer -= Time.deltaTime;
 			
-		} else {
+		} else if (loops <= 0) {
 			DoAnimation();
 			timer = 0;
 		}
