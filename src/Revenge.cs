@@ -233,10 +233,13 @@ public class Revenge : MonoBehaviour
                 }
 
 
-                // The handler is registered once on a freshly made popup, so a second tap adds
-                // another delayed teardown.
+                // The handler is registered once on a freshly made popup; a second tap finds the
+                // teardown already started.
+                bool doneClicked = false;
                 doneButton.OnClick += () =>
                 {
+                    if (doneClicked) return;
+                    doneClicked = true;
                     float additionalDelay = 0f;
 
                     // A success adds 3 s so the gold particles and resource bars play before the
@@ -303,9 +306,7 @@ public class Revenge : MonoBehaviour
             .Ease(EaseType.EaseOutExpo)));
         lockLabelSequence.AppendCallback(() =>
         {
-            // Destroys only the sprite component, so the label GameObject stays under this
-            // transform until the whole mini-game is destroyed.
-            Destroy(lockLabel);
+            Destroy(lockLabelObject);
         });
         lockLabelSequence.Play();
 

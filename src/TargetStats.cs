@@ -74,6 +74,7 @@ public class TargetStats : MonoBehaviour {
 
 	public void Hide() {
 		Debug.Log("hide bubble");
+		bubbleContainer.DOKill();
 		bubbleContainer.DOScale(Vector3.zero, 0.25f).SetEase(Ease.InBack);
 	}
 
@@ -100,6 +101,9 @@ public class TargetStats : MonoBehaviour {
 	/// Shrinks the bubble and moves the whole component 5 units down; nothing here brings it back.
 	/// </summary>
 	public void Dismiss() {
+		if(currSequence != null) {
+			currSequence.Kill(false);
+		}
 		bubbleContainer.DOScale(Vector3.zero, 0.25f).SetEase(Ease.InBack);
 		transform.DOLocalMove(new Vector3(0, -5), 0.4f).SetRelative(true).SetEase(Ease.InBack);
 	}
