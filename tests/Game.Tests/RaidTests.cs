@@ -16,17 +16,19 @@ public class RaidTests : GameTest {
 	}
 
 	// The first target (Blackbeard, 300 gold) is raided; the bar's three stops hit at least 1 each.
-	void RaidFirstTarget(int targetHealth) {
+	// A target gone before the end has the server refuse the raid's completion.
+	void RaidFirstTarget(int targetHealth, bool targetGone = false) {
 		Server.Others[0]["health"] = targetHealth;
 		StartOnIsland();
 		OpenTargets();
 		Tap("TargetStats(Clone)/bubbleContainer/TargetButtonRaid");
 		Assert.True(RunUntil(() => Find("RaidManager/FullscreenButton(Clone)") != null));
+		if (targetGone) Server.Others.RemoveAt(0);
 		for (int round = 0; round < 3; round++) {
 			Run(3);
 			Tap("RaidManager/FullscreenButton(Clone)");
 		}
-		Assert.True(RunUntil(() => Find("RaidResultPopup(Clone)/DoneButton") != null));
+		Assert.True(RunUntil(() => Find(targetGone ? "ErrorMessage(Clone)/MessageText" : "RaidResultPopup(Clone)/DoneButton") != null));
 		Run(8);
 	}
 
@@ -86,6 +88,15 @@ public class RaidTests : GameTest {
 	}
 
 	[Fact]
+	public void RefusedRaidCompletionSaysSoAndReturnsToTheIsland() {
+		RaidFirstTarget(0, true);
+		Assert.Equal("target_not_found", Text("ErrorMessage(Clone)/MessageText"));
+		Assert.Null(Find("RaidManager"));
+		Assert.NotNull(Find("UIManager/ActionBar(Clone)/ActionButtonRaid(Clone)"));
+		Assert.Equal("1000", Text("ResourceBars/GoldBar/ValueText"));
+	}
+
+	[Fact]
 	public void DefendedItemCollectsTheGems() {
 		Server.Player["eventsSinceLastSession"] = new JsonObject { ["defendedSuccessfully"] = 3 };
 		Server.Player["pendingGifts"] = 0;
@@ -109,11 +120,14 @@ public class RaidTests : GameTest {
 		return Vector3.Distance(Find("RevengeTarget(Clone)/Crosshair/CrosshairMedium").transform.position, Find("RevengeTarget(Clone)/Spaceship").transform.position) > 3;
 	}
 
-	void StartRevenge() {
+	// A discard tap before the reply comes too late: the revenge goes on, with no island bar over it.
+	void StartRevenge(bool thenDiscard = false) {
 		Server.Player["pendingGifts"] = 0;
 		Start();
 		Tap("SessionStartStolenItem(Clone)/RevengeButton");
+		if (thenDiscard) Tap("SessionStartStolenItem(Clone)/CloseButton");
 		Assert.True(RunUntil(() => Find("Revenge(Clone)/RevengeTarget(Clone)") != null));
+		Assert.Null(Find("ActionButtonRaid(Clone)"));
 	}
 
 	[Fact]
@@ -142,7 +156,7 @@ public class RaidTests : GameTest {
 	[Fact]
 	public void RevengeMissAfterTheTutorialShowsTheFailedPopup() {
 		Server.Player["achievementCounters"]["RevengeSpent"] = 1;
-		StartRevenge();
+		StartRevenge(true);
 		Run(6);
 		Assert.True(RunUntil(CrosshairFarFromShip, 5));
 		Tap(RevengeButton);
