@@ -202,11 +202,13 @@ public class OnboardingManager
             speechBubble.SetActive(false);
         }
 
+        // A story that removes the overlay shows its first step without one.
+        GameObject overlayObj = overlay != null ? overlay.transform.Find("Overlay").gameObject : null;
+
         // Fades in the dimming only when it is hidden, so steps shown back to back do not flash
-        // it. A story that removes the overlay shows its first step without one.
-        if (overlay != null && !overlay.transform.Find("Overlay").gameObject.activeInHierarchy)
+        // it.
+        if (overlayObj != null && !overlayObj.activeInHierarchy)
         {
-            GameObject overlayObj = overlay.transform.Find("Overlay").gameObject;
             GameObject holeObj = overlay.transform.Find("Hole").gameObject;
             GameObject holeRectObj = overlay.transform.Find("HoleRect").gameObject;
 
