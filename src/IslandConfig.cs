@@ -22,11 +22,11 @@ public class IslandConfig
         displayName = planetObj.GetString("displayName");
 
         var gemConversionRatesJson = planetObj.GetObject("gemConversionRates");
-        foreach (var zoneType in (ResourceType[])Enum.GetValues(typeof(ResourceType)))
+        foreach (var resourceType in (ResourceType[])Enum.GetValues(typeof(ResourceType)))
         {
-            if (gemConversionRatesJson.ContainsKey(zoneType.ToString()))
+            if (gemConversionRatesJson.ContainsKey(resourceType.ToString()))
             {
-                gemConversionRates[zoneType] = (float)gemConversionRatesJson.GetNumber(zoneType.ToString());
+                gemConversionRates[resourceType] = (float)gemConversionRatesJson.GetNumber(resourceType.ToString());
             }
         }
 
