@@ -328,31 +328,31 @@ public class NetworkManager : Singleton<NetworkManager> {
 				responseJson.Add("success", false);
 				responseJson.Add("reason", NetworkRequestFailureReason.INVALID_JSON_RESPONSE);
 			}
-			NetworkResponse info2 = new NetworkResponse(responseJson);
+			NetworkResponse networkResponse = new NetworkResponse(responseJson);
 			bool gameCallbackInterrupted = false;
 			
 			// Handle response
-			GameState.Instance.UpdateWithNetworkResponse(info2);
-			if (info2.IsSuccessful){
+			GameState.Instance.UpdateWithNetworkResponse(networkResponse);
+			if (networkResponse.IsSuccessful){
 				// Updated local user state with new user state
 				// A reply that carries the user token is not written to the log.
-				Debug.Log("Request completed successfully\n" + (info2.ResponseData.ContainsKey("userToken") ? "" : responseJson.ToString()));
-				UserState.CurrentPlayer.InitFromJson(info2.ResponseData.GetObject("userState"), true);
+				Debug.Log("Request completed successfully\n" + (networkResponse.ResponseData.ContainsKey("userToken") ? "" : responseJson.ToString()));
+				UserState.CurrentPlayer.InitFromJson(networkResponse.ResponseData.GetObject("userState"), true);
 				PlayerPrefs.SetString("userID", UserState.CurrentPlayer.userID);
 				
-				if (info2.ResponseData.ContainsKey("userToken")){
+				if (networkResponse.ResponseData.ContainsKey("userToken")){
 					// Store user token.
-					string userToken = info2.ResponseData.GetString("userToken");
+					string userToken = networkResponse.ResponseData.GetString("userToken");
 					Debug.Log("settings user token");
 					PlayerPrefs.SetString("userToken", userToken);
 					UserState.CurrentPlayer.userToken = userToken;
 				}
 			} else {
 				// Failed request
-				Debug.Log("Request failed " + info2.FailureReason + "\n" + responseJson);
+				Debug.Log("Request failed " + networkResponse.FailureReason + "\n" + responseJson);
 
 				if (!Singleton<AppStateManager>.Instance.IsInBootScreen && !Singleton<AppStateManager>.Instance.waitingForReboot){
-					switch (info2.FailureReason){
+					switch (networkResponse.FailureReason){
 					case NetworkRequestFailureReason.USER_BEING_ATTACKED:
 						if (info.endPoint != NetworkAPIEndpoints.INITIATE_RAID){
 							gameCallbackInterrupted = true;
@@ -409,7 +409,7 @@ public class NetworkManager : Singleton<NetworkManager> {
 			}
 	
 			if (!gameCallbackInterrupted && info.gameCallback != null){
-				info.gameCallback(info2);
+				info.gameCallback(networkResponse);
 			}
 		} else {
 			Debug.Log("Request failed " + request.ToString());
