@@ -74,8 +74,8 @@ public class AssetBundlesManager : MonoBehaviour
         Debug.Log("folderName: "+folderName);
         Debug.Log(fileVersions[folderName]);
         // A folder with no version throws outside the try block, at the lookup above.
-        string foldername = Path.Combine(directory, folderName);
-        string filename = Path.Combine(foldername, folderName + "_v" + fileVersions[folderName] + ".assetbundle");
+        string folderPath = Path.Combine(directory, folderName);
+        string filename = Path.Combine(folderPath, folderName + "_v" + fileVersions[folderName] + ".assetbundle");
         filename = filename.Replace("\\", "/");
         Debug.Log(filename);
 
@@ -175,18 +175,18 @@ public class AssetBundlesManager : MonoBehaviour
 					
 					foreach (string folder in fileVersions.Keys)
 					{
-						string foldername 
+						string folderPath 
 							= Path.Combine(directory, folder);
-						string filename = Path.Combine(foldername, folder + "_v" + fileVersions[folder] + ".assetbundle");
+						string filename = Path.Combine(folderPath, folder + "_v" + fileVersions[folder] + ".assetbundle");
 
-                        Debug.Log(foldername);
+                        Debug.Log(folderPath);
                         Debug.Log(filename);
 
                         // One coroutine is started per missing file; the last one to finish calls
                         // OnFilesReady, whether or not it succeeded.
                         if (!System.IO.File.Exists(filename))
 						{
-							Directory.CreateDirectory(foldername);
+							Directory.CreateDirectory(folderPath);
 							pendingDownloads++;
 							StartCoroutine(DownloadWWW(bundlesRootURL + folder + "/" + folder + "_v" + fileVersions[folder] + ".assetbundle", filename));  
 						}
@@ -224,8 +224,8 @@ public class AssetBundlesManager : MonoBehaviour
 	{
 		foreach (string folder in fileVersions.Keys)
 		{
-			string folderName = Path.Combine(directory, folder);
-			string filename = Path.Combine(folderName, folder + "_v" + fileVersions[folder] + ".assetbundle");
+			string folderPath = Path.Combine(directory, folder);
+			string filename = Path.Combine(folderPath, folder + "_v" + fileVersions[folder] + ".assetbundle");
 			if (File.Exists(filename))
 			{
 				FileInfo fileInfo = new FileInfo(filename);
@@ -256,7 +256,7 @@ public class AssetBundlesManager : MonoBehaviour
 		
 		foreach (string folder in fileVersions.Keys)
 		{
-			string foldername 
+			string folderPath 
 				= Path.Combine(directory, folder);
 			// The stored version per bundle is written only after every file has passed the
 			// checks.
