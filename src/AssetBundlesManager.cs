@@ -35,7 +35,7 @@ public class AssetBundlesManager : MonoBehaviour
 	{
 		get
 		{
-			return this.state;
+			return state;
 		}
 	}
 	private Dictionary<string, int> remoteFileVersions;
@@ -256,8 +256,6 @@ public class AssetBundlesManager : MonoBehaviour
 		
 		foreach (string folder in fileVersions.Keys)
 		{
-			string folderPath 
-				= Path.Combine(directory, folder);
 			// The stored version per bundle is written only after every file has passed the
 			// checks.
 			PlayerPrefs.SetInt(folder + "_Version", fileVersions[folder]);
