@@ -322,7 +322,7 @@ public class NetworkManager : Singleton<NetworkManager> {
 			JSONObject responseJson = JSONObject.Parse(response.DataAsText);
 			if (responseJson == null){
 				// Invalid JSON is bad, report and try to recover.
-				Debug.LogError("Invalid Json response from server " + response.DataAsText);
+				Debug.LogError("Invalid Json resposne from server " + response.DataAsText);
 				responseJson = new JSONObject();
 				responseJson.Add("serverTime", 0);
 				responseJson.Add("success", false);

@@ -269,7 +269,7 @@ public class UserState {
 			if(pachinkoTokensBalance < GameConfig.Instance.pachinkoTokensMax) {
 				// Set local notification pachinko
 				int pachinkoSecondsLeft = pachinkoTokensRefillTime - GameState.Instance.EstimatedServerTime + 300;
-				Debug.Log("Time to pachinko refill" + pachinkoSecondsLeft);
+				Debug.Log("Time to pacihnko refill" + pachinkoSecondsLeft);
 				PushNotifications.Instance.overwriteLocalNotification(pachinkoSecondsLeft, "Your daily bonus is ready, come play!", "dailyBonus", 1);
 			} else {
 				PushNotifications.Instance.cancelLocalNotification("dailyBonus");
