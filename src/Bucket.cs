@@ -22,7 +22,7 @@ public class Bucket : MonoBehaviour {
 
 	void OnTriggerEnter2D(Collider2D other) {
 		if (other.tag == "PachinkoBall") {
-			pachinkoMachine.OnBallCought(other.GetComponent<PachinkoBall>(), true);
+			pachinkoMachine.OnBallCaught(other.GetComponent<PachinkoBall>(), true);
 		}
 	}
 }

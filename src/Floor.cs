@@ -15,7 +15,7 @@ public class Floor : MonoBehaviour {
 		if (other.tag == "PachinkoBall")
 		{
 			// A ball reaching the floor is lost, not refunded.
-			pachinkoMachine.OnBallCought(other.GetComponent<PachinkoBall>(), false);
+			pachinkoMachine.OnBallCaught(other.GetComponent<PachinkoBall>(), false);
 		}
 	}
 }

@@ -84,7 +84,7 @@ public class Pachinko : MonoBehaviour {
 		dropper = GetComponentInChildren<Dropper>();
 	}
 
-	public void OnBallCought(PachinkoBall ball, bool bucket)
+	public void OnBallCaught(PachinkoBall ball, bool bucket)
 	{
 		// A bucket catch takes a ball here and gives it back below, so only floor catches use up
 		// ammo.
