@@ -121,7 +121,7 @@ public class Revenge : MonoBehaviour
         int seconds = Mathf.FloorToInt(target.timeLeft);
         // Example: timeLeft 7.468 gives seconds 7 and centiseconds 46. The fraction is floored,
         // not rounded, so the display never reads a value above the real time left.
-        int centiseconds = Mathf.FloorToInt(Mathf.FloorToInt(100*(target.timeLeft - seconds)));
+        int centiseconds = Mathf.FloorToInt(100*(target.timeLeft - seconds));
         secondsTimerLabel.text = string.Format("{0:00}", seconds);
         centisecondsTimerLabel.text = string.Format("{0:00}", centiseconds);
     }
