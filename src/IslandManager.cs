@@ -232,7 +232,7 @@ public class IslandManager : MonoBehaviour
 
 		if(building.GetComponent<UpgradeAnimationInfo>())
 		{
-			building.GetComponent<UpgradeAnimationInfo>().Disapper(false);
+			building.GetComponent<UpgradeAnimationInfo>().Disappear(false);
 		}
 		else
 		{

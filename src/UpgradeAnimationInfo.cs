@@ -100,7 +100,7 @@ public class UpgradeAnimationInfo : MonoBehaviour {
 	/// <summary>
 	/// animate is never read; disappearAnimation alone decides, and any other type does nothing.
 	/// </summary>
-	public void Disapper(bool animate = false) {
+	public void Disappear(bool animate = false) {
 		if (disappearAnimation == DisappearAnimationType.ScaleDown) {
 
 			// Callback fires before deactivation, then the idle animation is paused.
