@@ -71,7 +71,6 @@ public class IslandManager : MonoBehaviour
 		foreach (KeyValuePair<ZoneType, int> upgradeLevel in islandState.upgradeLevels)
 		{
 			int zoneLevel = upgradeLevel.Value;
-			int zoneLevelAlt = zoneLevel;
 
 			Transform zoneTransform = zones[upgradeLevel.Key];
 
@@ -82,7 +81,7 @@ public class IslandManager : MonoBehaviour
 
 				// A building is visible only while the zone level is within its inclusive min to
 				// max range.
-				if ((zoneLevelAlt >= upgradeSpriteInfo.minLevel) && (zoneLevelAlt <= upgradeSpriteInfo.maxLevel))
+				if ((zoneLevel >= upgradeSpriteInfo.minLevel) && (zoneLevel <= upgradeSpriteInfo.maxLevel))
 				{
 					go.SetActive(true);
 					var idleAnimation = go.GetComponent<BuildingIdleAnimation>();
