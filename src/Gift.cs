@@ -139,9 +139,9 @@ public class Gift : MonoBehaviour
 				
 				case PrizeType.DefenseRatingIncrement:
 					Utils.BounceAndFadeLabel(string.Format("+{0} Defense", Utils.NumberToShortString(prizeAmount)), startPos, 1f, labelColor);
-					Vector3 resourceTarget2 = roulette ? tk2dCamera.Instance.ScreenExtents.height * Vector3.up : UIManager.Instance.GetResourceDefaultTargetPosition(ResourceType.Shield);
+					Vector3 shieldTarget = roulette ? tk2dCamera.Instance.ScreenExtents.height * Vector3.up : UIManager.Instance.GetResourceDefaultTargetPosition(ResourceType.Shield);
 					// Unlike resources, shield particles are not clamped and spawn one per point.
-					ResourceParticleSpawner.SpawnResourceParticles(ResourceType.Shield, prizeAmount, transform.position, resourceTarget2);
+					ResourceParticleSpawner.SpawnResourceParticles(ResourceType.Shield, prizeAmount, transform.position, shieldTarget);
 					break;
 
 				case PrizeType.StealBonusBuff:
