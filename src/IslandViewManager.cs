@@ -766,8 +766,8 @@ public class IslandViewManager : MonoBehaviour {
 				SessionStartStolenItem stolenItem = (Instantiate(Resources.Load("UI/SessionStartPopup/SessionStartStolenItem")) as GameObject).GetComponent<SessionStartStolenItem>();
 				stolenItem.Init();
 			} else if (UserState.CurrentPlayer.eventsSinceLastSession.defendedSuccessfully > 0) {
-				SessionStartWinsItem stolenItem = (Instantiate(Resources.Load("UI/SessionStartPopup/SessionStartWinsItem")) as GameObject).GetComponent<SessionStartWinsItem>();
-				stolenItem.Init();
+				SessionStartWinsItem winsItem = (Instantiate(Resources.Load("UI/SessionStartPopup/SessionStartWinsItem")) as GameObject).GetComponent<SessionStartWinsItem>();
+				winsItem.Init();
 			}
 		});
 
