@@ -269,16 +269,16 @@ public class CollectionManager : MonoBehaviour {
 	
 	private void MoveForward()
 	{
-		GameObject tooFarIsland = null;
+		GameObject island = null;
 		
 		// These flags show which Mid side holds the next island, and that side decides which way
 		// the carousel turns. When both are empty, the end of the list has been reached.
-		bool islandTooFarLeft = positionedIslands.ContainsKey(CollectionPosition.MidLeft) && positionedIslands[CollectionPosition.MidLeft] != null;
-		bool islandTooFarRight = positionedIslands.ContainsKey(CollectionPosition.MidRight) && positionedIslands[CollectionPosition.MidRight] != null;
+		bool islandMidLeft = positionedIslands.ContainsKey(CollectionPosition.MidLeft) && positionedIslands[CollectionPosition.MidLeft] != null;
+		bool islandMidRight = positionedIslands.ContainsKey(CollectionPosition.MidRight) && positionedIslands[CollectionPosition.MidRight] != null;
 		
-		if (islandTooFarLeft || islandTooFarRight)
+		if (islandMidLeft || islandMidRight)
 		{
-			if (islandTooFarLeft)
+			if (islandMidLeft)
 			{
 				// Clears the opposite Out slot before the centre moves out the other side, so only
 				// one island is off screen at any time.
@@ -287,28 +287,28 @@ public class CollectionManager : MonoBehaviour {
 				positionedIslands[CollectionPosition.Center] = positionedIslands[CollectionPosition.MidLeft];
 				positionedIslands[CollectionPosition.MidLeft] = null;
 				
-				positionedIslands.TryGetValue(CollectionPosition.FarRight, out tooFarIsland);
+				positionedIslands.TryGetValue(CollectionPosition.FarRight, out island);
 				
-				positionedIslands[CollectionPosition.MidRight] = tooFarIsland;
+				positionedIslands[CollectionPosition.MidRight] = island;
 				positionedIslands[CollectionPosition.FarRight] = null;
 				
-				positionedIslands.TryGetValue(CollectionPosition.TooFar, out tooFarIsland);
-				positionedIslands[CollectionPosition.FarLeft] = tooFarIsland;
+				positionedIslands.TryGetValue(CollectionPosition.TooFar, out island);
+				positionedIslands[CollectionPosition.FarLeft] = island;
 			}
-			else if (islandTooFarRight)
+			else if (islandMidRight)
 			{
 				positionedIslands[CollectionPosition.OutRight] = null;
 				positionedIslands[CollectionPosition.OutLeft] = positionedIslands[CollectionPosition.Center];
 				positionedIslands[CollectionPosition.Center] = positionedIslands[CollectionPosition.MidRight];
 				positionedIslands[CollectionPosition.MidRight] = null;
 				
-				positionedIslands.TryGetValue(CollectionPosition.FarLeft, out tooFarIsland);
+				positionedIslands.TryGetValue(CollectionPosition.FarLeft, out island);
 				
-				positionedIslands[CollectionPosition.MidLeft] = tooFarIsland;
+				positionedIslands[CollectionPosition.MidLeft] = island;
 				positionedIslands[CollectionPosition.FarLeft] = null;
 				
-				positionedIslands.TryGetValue(CollectionPosition.TooFar, out tooFarIsland);
-				positionedIslands[CollectionPosition.FarRight] = tooFarIsland;
+				positionedIslands.TryGetValue(CollectionPosition.TooFar, out island);
+				positionedIslands[CollectionPosition.FarRight] = island;
 			}
 			
 			// Moves the index window by one. Once maxIslandIndex passes the end, TooFar stays
@@ -339,23 +339,23 @@ public class CollectionManager : MonoBehaviour {
 	
 	private void MoveBackward()
 	{
-		GameObject tooFarIsland = null;
+		GameObject island = null;
 		
 		// Going back is only possible when an island sits off screen in an Out slot. Its side
 		// decides the mirror move of the forward step.
-		bool islandTooFarLeft = positionedIslands.ContainsKey(CollectionPosition.OutLeft) && positionedIslands[CollectionPosition.OutLeft] != null;
-		bool islandTooFarRight = positionedIslands.ContainsKey(CollectionPosition.OutRight) && positionedIslands[CollectionPosition.OutRight] != null;
+		bool islandOutLeft = positionedIslands.ContainsKey(CollectionPosition.OutLeft) && positionedIslands[CollectionPosition.OutLeft] != null;
+		bool islandOutRight = positionedIslands.ContainsKey(CollectionPosition.OutRight) && positionedIslands[CollectionPosition.OutRight] != null;
 		
-		if (islandTooFarLeft || islandTooFarRight)
+		if (islandOutLeft || islandOutRight)
 		{
-			if (islandTooFarLeft)
+			if (islandOutLeft)
 			{
-				positionedIslands.TryGetValue(CollectionPosition.FarRight, out tooFarIsland);
-				positionedIslands[CollectionPosition.TooFar] = tooFarIsland;
+				positionedIslands.TryGetValue(CollectionPosition.FarRight, out island);
+				positionedIslands[CollectionPosition.TooFar] = island;
 				positionedIslands[CollectionPosition.FarRight] = null;
 				
-				positionedIslands.TryGetValue(CollectionPosition.MidLeft, out tooFarIsland);
-				positionedIslands[CollectionPosition.FarLeft] = tooFarIsland;
+				positionedIslands.TryGetValue(CollectionPosition.MidLeft, out island);
+				positionedIslands[CollectionPosition.FarLeft] = island;
 				positionedIslands[CollectionPosition.MidLeft] = null;
 				
 
@@ -365,14 +365,14 @@ public class CollectionManager : MonoBehaviour {
 				
 				positionedIslands[CollectionPosition.OutLeft] = null;
 			}
-			else if (islandTooFarRight)
+			else if (islandOutRight)
 			{
-				positionedIslands.TryGetValue(CollectionPosition.FarLeft, out tooFarIsland);
-				positionedIslands[CollectionPosition.TooFar] = tooFarIsland;
+				positionedIslands.TryGetValue(CollectionPosition.FarLeft, out island);
+				positionedIslands[CollectionPosition.TooFar] = island;
 				positionedIslands[CollectionPosition.FarLeft] = null;
 				
-				positionedIslands.TryGetValue(CollectionPosition.MidRight, out tooFarIsland);
-				positionedIslands[CollectionPosition.FarRight] = tooFarIsland;
+				positionedIslands.TryGetValue(CollectionPosition.MidRight, out island);
+				positionedIslands[CollectionPosition.FarRight] = island;
 				positionedIslands[CollectionPosition.MidRight] = null;
 				
 
@@ -385,7 +385,7 @@ public class CollectionManager : MonoBehaviour {
 			
 			// The island that comes back from earlier in the list fills the Out slot opposite the
 			// one just emptied, because the centre on that side has moved to Mid.
-			CollectionPosition tooFarPosition = islandTooFarLeft ? CollectionPosition.OutRight : CollectionPosition.OutLeft;
+			CollectionPosition outPosition = islandOutLeft ? CollectionPosition.OutRight : CollectionPosition.OutLeft;
 			
 			maxIslandIndex--;
 			minIslandIndex--;
@@ -393,11 +393,11 @@ public class CollectionManager : MonoBehaviour {
 			// empty.
 			if (minIslandIndex >= 0)
 			{
-				positionedIslands[tooFarPosition] = islands[minIslandIndex];
+				positionedIslands[outPosition] = islands[minIslandIndex];
 			}
 			else
 			{
-				positionedIslands[tooFarPosition] = null;
+				positionedIslands[outPosition] = null;
 			}
 			
 			TweenToPositions(false);
