@@ -105,7 +105,7 @@ public class GameManager : MonoBehaviour {
       UIManager.Instance.HideResourceBars();
       UIManager.Instance.HideSideBar(0.1f);
 
-      GameObject pachinkoObject = (GameObject)GameObject.Instantiate(Resources.Load("Pachinko/PachinkoMachine"));
+      GameObject pachinkoObject = (GameObject)Instantiate(Resources.Load("Pachinko/PachinkoMachine"));
       Pachinko pachinko = pachinkoObject.GetComponent<Pachinko>();
       pachinko.Show();
       break;
