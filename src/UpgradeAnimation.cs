@@ -21,9 +21,9 @@ public class UpgradeAnimation : MonoBehaviour {
 		float dy = mask.GetComponent<tk2dUIMask> ().size.y;
 		mask.transform.Translate(new Vector3(0, -dy));
 		// calc buildingposition offsset
-		Vector3 rot = Quaternion.AngleAxis(rotationAngle - transform.rotation.eulerAngles.z, Vector3.forward) * (new Vector3(0, -dy));
+		Vector3 offset = Quaternion.AngleAxis(rotationAngle - transform.rotation.eulerAngles.z, Vector3.forward) * (new Vector3(0, -dy));
 		Vector3 localPosition = building.transform.localPosition;
-		building.transform.Translate (rot);
+		building.transform.Translate (offset);
 
 		mask.transform.parent = building.transform.parent;
 
