@@ -61,12 +61,12 @@ public class ActionBar : MonoBehaviour {
 	/// centres at -0.375W, -0.125W, 0.125W and 0.375W.
 	/// </summary>
 	public void Init(ActionButtonHandlerDelegate handler, bool alignToCenter, float buttonScale, params ActionButtonType[] buttonsToShow) {
-		int buttonSize = alignToCenter ? buttonsToShow.Length : 4;
+		int slotCount = alignToCenter ? buttonsToShow.Length : 4;
 		// Below three buttons the bar shrinks: two centred buttons use coeff 2/3, so they share
 		// two thirds of the width.
-		float barWidthCoeff = 1.0f * buttonSize / Math.Max(3, buttonSize);
-		float buttonWidth = barWidthCoeff * tk2dCamera.Instance.ScreenExtents.width / buttonSize;
-		float startOffset = (barWidthCoeff * tk2dCamera.Instance.ScreenExtents.width) * (-1 + (buttonSize + 1) * 0.5f / buttonSize);
+		float barWidthCoeff = 1.0f * slotCount / Math.Max(3, slotCount);
+		float buttonWidth = barWidthCoeff * tk2dCamera.Instance.ScreenExtents.width / slotCount;
+		float startOffset = (barWidthCoeff * tk2dCamera.Instance.ScreenExtents.width) * (-1 + (slotCount + 1) * 0.5f / slotCount);
 
 		for(int i = 0; i < buttonsToShow.Length; i++) {
 			// Prefab path is built from the enum name, so every shown type needs a matching
