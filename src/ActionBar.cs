@@ -9,7 +9,7 @@ using DG.Tweening;
 /// </summary>
 public class ActionBar : MonoBehaviour {
 	public delegate void ActionButtonHandlerDelegate(ActionButtonType button);
-	private event ActionBar.ActionButtonHandlerDelegate ActionButtonEvent;
+	private event ActionButtonHandlerDelegate ActionButtonEvent;
 
 	private Dictionary<ActionButtonType, GameObject> buttons = null;
 	private Dictionary<ActionButtonType, List<GameObject>> optionButtons = null;
@@ -225,7 +225,7 @@ public class ActionBar : MonoBehaviour {
 	/// World position as it would be with the bar fully shown, whatever the bar's position right
 	/// now.
 	/// </summary>
-	public UnityEngine.Vector3 GetButtonPosition(ActionButtonType button) {
+	public Vector3 GetButtonPosition(ActionButtonType button) {
 		if(buttons.ContainsKey(button)) {
 			return showPosition + buttons[button].transform.localPosition;
 		}

@@ -38,8 +38,8 @@ public class SideBar : MonoBehaviour {
 			
 			// Killing running tweens first stops a hide or earlier show from fighting the new
 			// move.
-			DG.Tweening.DOTween.Kill(items[idx].transform);
-			items[idx].transform.DOLocalMove(targetPos, 0.5f).SetEase(DG.Tweening.Ease.OutBack, 1f).SetDelay(delay);
+			DOTween.Kill(items[idx].transform);
+			items[idx].transform.DOLocalMove(targetPos, 0.5f).SetEase(Ease.OutBack, 1f).SetDelay(delay);
 			
 			// animOffset stays 0, so each item starts 0.1 s after the previous one.
 			delay += 0.1f - 0.015f * animOffset;
@@ -54,8 +54,8 @@ public class SideBar : MonoBehaviour {
 		for (int idx = items.Count - 1; idx >= 0; idx--) {
 			Vector3 targetPos = new Vector3(0.3f * tk2dCamera.Instance.ScreenExtents.width, -idx * marginY);
 
-			DG.Tweening.DOTween.Kill(items[idx].transform);
-			items[idx].transform.DOLocalMove(targetPos, 0.2f).SetEase(DG.Tweening.Ease.InBack, 1f).SetDelay(delay);
+			DOTween.Kill(items[idx].transform);
+			items[idx].transform.DOLocalMove(targetPos, 0.2f).SetEase(Ease.InBack, 1f).SetDelay(delay);
 			
 			delay += 0.1f - 0.015f * animOffset;
 		}
