@@ -32,9 +32,9 @@ public class BuffDisplay : MonoBehaviour {
 
             if (delta >= 0)
             {
-                int hours = (int)Mathf.FloorToInt(delta / 3600);
-                int minutes = (int)Mathf.FloorToInt((delta - (hours * 3600)) / 60);
-                int seconds = (int)Mathf.RoundToInt(delta - (hours * 3600) - (minutes * 60));
+                int hours = Mathf.FloorToInt(delta / 3600);
+                int minutes = Mathf.FloorToInt((delta - (hours * 3600)) / 60);
+                int seconds = Mathf.RoundToInt(delta - (hours * 3600) - (minutes * 60));
 
                 if (hours > 0)
                 {                    
