@@ -43,10 +43,10 @@ public class SidebarItem : MonoBehaviour {
 		abilityButton = transform.GetComponent<tk2dUIItem>();
 		// Handlers are added, not replaced, so calling Init twice on one item would fire each
 		// click twice.
-		abilityButton.OnClick += new System.Action(OnClick);
+		abilityButton.OnClick += OnClick;
 		
 		activateButton = bubble.Find("ActivateButton").GetComponent<tk2dUIItem>();
-		activateButton.OnClick += new System.Action(OnActivateClicked);
+		activateButton.OnClick += OnActivateClicked;
 		
 		abilityActivationInitiated = false;
 		
@@ -61,7 +61,7 @@ public class SidebarItem : MonoBehaviour {
 		this.buffType = buffType;
 		
 		abilityButton = transform.GetComponent<tk2dUIItem>();
-		abilityButton.OnClick += new System.Action(OnClick);
+		abilityButton.OnClick += OnClick;
 		
 		transform.Find("Icons").Find(buffType.ToString()).gameObject.SetActive(true);
 	}
@@ -88,7 +88,7 @@ public class SidebarItem : MonoBehaviour {
 		// Checked again at click time because the state may have changed since the bubble was
 		// drawn.
 		if (UserState.CurrentPlayer.IsSpecialAbilityUnlocked(abilityType) && !UserState.CurrentPlayer.IsSpecialAbilityActive(abilityType)) {
-			Singleton<NetworkManager>.Instance.ActivateSpecialAbility(abilityType, new System.Action<NetworkResponse>(OnAbilityActivationComplete));
+			Singleton<NetworkManager>.Instance.ActivateSpecialAbility(abilityType, OnAbilityActivationComplete);
 			GameObject particle = (GameObject) Instantiate(Resources.Load("Raid/LevelUpParticle"));
 			particle.transform.parent = activateButton.transform.parent;
 			particle.transform.localPosition = activateButton.transform.localPosition;

@@ -33,7 +33,7 @@ public class StorePopup : MonoBehaviour {
 			
 			fbConnectButtonObj.GetComponentInChildren<BasicTextLabel>().UpdateText(GameConfig.Instance.fbConnectGemReward + " Gems");
 			tk2dUIItem fbConnectButton = fbConnectButtonObj.GetComponent<tk2dUIItem>();
-			fbConnectButton.OnClick += new System.Action(FbConnect);
+			fbConnectButton.OnClick += FbConnect;
 		}
 		
 		// These handlers are removed only in Close, so the popup must close through Close to
@@ -68,13 +68,13 @@ public class StorePopup : MonoBehaviour {
 				if (iappingAvailable) {
 					if (Singleton<IAPManager>.Instance.storeItems.ContainsKey(item.productId)) {
 						buyButtonTextLabel.UpdateText(string.Format("{0:0.00}", Singleton<IAPManager>.Instance.storeItems[item.productId].priceNumber));
-						button.OnClickUIItem += new System.Action<tk2dUIItem>(BuyItem);
+						button.OnClickUIItem += BuyItem;
 					} else {
 						buyButtonTextLabel.UpdateText("N/A");
 					}
 				} else {
 					buyButtonTextLabel.UpdateText("Buy");
-					button.OnClickUIItem += new System.Action<tk2dUIItem>(BuyItem);
+					button.OnClickUIItem += BuyItem;
 				}
 				
 				if (item.badgeText != null && item.badgeText != string.Empty) {
