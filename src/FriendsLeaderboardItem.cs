@@ -16,7 +16,7 @@ public class FriendsLeaderboardItem : MonoBehaviour {
     bool giftingEnabled;
     bool giftRequestInProgress = false;
 
-    tk2dUIItem giftbutton;
+    tk2dUIItem giftButton;
     tk2dUIItem visitButton;
     
 
@@ -52,8 +52,8 @@ public class FriendsLeaderboardItem : MonoBehaviour {
         visitButton = transform.Find("VisitIslandButton").GetComponent<tk2dUIItem>();
         visitButton.OnClick += OnVisitClicked;
 
-        giftbutton = transform.Find("SendGiftButton").GetComponent<tk2dUIItem>();
-        giftbutton.OnClick += OnSendGiftClicked;
+        giftButton = transform.Find("SendGiftButton").GetComponent<tk2dUIItem>();
+        giftButton.OnClick += OnSendGiftClicked;
 
         giftRequestInProgress = false;
 	}
@@ -73,20 +73,20 @@ public class FriendsLeaderboardItem : MonoBehaviour {
 
         if (giftingEnabled)
         {
-            giftbutton.transform.Find("icon").GetComponent<tk2dSprite>().SetSprite("SpinsGiftIcon");
-            giftbutton.GetComponentInChildren<BasicTextLabel>().UpdateText("+" + GameConfig.Instance.friendSpinsGiftAmount);
-            giftbutton.GetComponentInChildren<BasicTextLabel>().SetScale(0.3f);
+            giftButton.transform.Find("icon").GetComponent<tk2dSprite>().SetSprite("SpinsGiftIcon");
+            giftButton.GetComponentInChildren<BasicTextLabel>().UpdateText("+" + GameConfig.Instance.friendSpinsGiftAmount);
+            giftButton.GetComponentInChildren<BasicTextLabel>().SetScale(0.3f);
         }
         else
         {
-            Debug.Log(giftbutton);
-            Debug.Log(giftbutton.transform.Find("icon"));
+            Debug.Log(giftButton);
+            Debug.Log(giftButton.transform.Find("icon"));
 
-            giftbutton.transform.Find("icon").GetComponent<tk2dSprite>().SetSprite("SpinsGiftIconDisabled");
+            giftButton.transform.Find("icon").GetComponent<tk2dSprite>().SetSprite("SpinsGiftIconDisabled");
             // Seconds left on the cooldown; with the numbers above, at 4000 it shows 600.
             int cooldown = lastGiftTimestamp + GameConfig.Instance.friendSpinsGiftCooldown - GameState.Instance.EstimatedServerTime;
-            giftbutton.GetComponentInChildren<BasicTextLabel>().UpdateText(Utils.SecondsToTimerString(cooldown, false));
-            giftbutton.GetComponentInChildren<BasicTextLabel>().SetScale(0.25f);
+            giftButton.GetComponentInChildren<BasicTextLabel>().UpdateText(Utils.SecondsToTimerString(cooldown, false));
+            giftButton.GetComponentInChildren<BasicTextLabel>().SetScale(0.25f);
         }
     }
 	
@@ -100,7 +100,7 @@ public class FriendsLeaderboardItem : MonoBehaviour {
     {
         if (giftingEnabled)
         {
-            Utils.TweenButtonClicked(giftbutton.transform);
+            Utils.TweenButtonClicked(giftButton.transform);
             giftRequestInProgress = true;
             // The timestamp is set locally at once, so the button locks without waiting for the
             // server.
@@ -117,7 +117,7 @@ public class FriendsLeaderboardItem : MonoBehaviour {
         giftRequestInProgress = false;
         if (response.IsSuccessful)
         {
-            Utils.BounceAndFadeLabel("Gift sent!", giftbutton.transform.position + Vector3.up, 0.6f, Color.yellow, null, 0f, 1.5f);
+            Utils.BounceAndFadeLabel("Gift sent!", giftButton.transform.position + Vector3.up, 0.6f, Color.yellow, null, 0f, 1.5f);
         }
     }
 }

@@ -16,13 +16,13 @@ public class ProgressBar : MonoBehaviour {
 	public float animatedValue;
 	public int targetValue;
 	private int maxValue; // maximum resource value
-	tk2dClippedSprite progresSprite;
+	tk2dClippedSprite progressSprite;
 	tk2dTextMesh valueLabel, timerLabel;
 
 	void Awake () {
 		Transform go = transform.Find("ProgressFront");
 		if (go != null) {
-			progresSprite = go.GetComponent<tk2dClippedSprite>();
+			progressSprite = go.GetComponent<tk2dClippedSprite>();
 		}
 		go = transform.Find("ValueText");
 		if (go != null) {
@@ -37,13 +37,13 @@ public class ProgressBar : MonoBehaviour {
 	}
 
 	public void UpdateProgress() {
-		if (progresSprite != null) {
+		if (progressSprite != null) {
 			// maxValue starts at 0, so before MaxValue is set this ratio is not finite; set
 			// MaxValue before the bar is visible.
 			float clipRatio = animatedValue / maxValue;
 			
 			// workaround for trimmed and worldspace scale
-			progresSprite.clipTopRight = new Vector2(clipRatio, 1);
+			progressSprite.clipTopRight = new Vector2(clipRatio, 1);
 		}
 		if (valueLabel != null) {
 			if (showTotal) {

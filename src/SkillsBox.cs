@@ -13,7 +13,7 @@ public class CreatureUpgradeItem : MonoBehaviour
 
 	UpgradeType upgradeType;
 	private tk2dUIItem upgradeButton;
-	SkillsBox skilsBox;
+	SkillsBox skillsBox;
 	
 	void Start()
 	{
@@ -62,10 +62,10 @@ public class CreatureUpgradeItem : MonoBehaviour
 			starSprites[i].SetSprite(thisUpgradesLevel > i ? "UpgradeStarFull" : "UpgradeStarEmpty");
 	}
 	
-	public void Init(UpgradeType upgradeType, SkillsBox skilsBox)
+	public void Init(UpgradeType upgradeType, SkillsBox skillsBox)
 	{
 		this.upgradeType = upgradeType;
-		this.skilsBox = skilsBox;
+		this.skillsBox = skillsBox;
 		
 		// load icon
 		
@@ -80,11 +80,11 @@ public class CreatureUpgradeItem : MonoBehaviour
 	private void OnAssignClicked()
 	{
 		// One assignment at a time across the whole box until the server replies.
-		if (!skilsBox.assignmentWaitingForConfirmation)
+		if (!skillsBox.assignmentWaitingForConfirmation)
 		{
 			Utils.TweenButtonClicked(upgradeButton.transform);
 			
-			skilsBox.assignmentWaitingForConfirmation = true;
+			skillsBox.assignmentWaitingForConfirmation = true;
 			// The level goes up locally before the request (and back down if it fails), so the star
 			// to animate is at index newLevel - 1.
 			UserState.CurrentPlayer.upgradeLevels[upgradeType]++;
@@ -116,7 +116,7 @@ public class CreatureUpgradeItem : MonoBehaviour
 			UserState.CurrentPlayer.upgradeLevels[upgradeType]--;
 		
 		// The lock is released whether or not the request succeeded.
-		skilsBox.assignmentWaitingForConfirmation = false;
+		skillsBox.assignmentWaitingForConfirmation = false;
 		
 	}
 }
