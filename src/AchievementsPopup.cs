@@ -112,16 +112,16 @@ public class AchievementsPopup : MonoBehaviour {
     for (int i = itemIndex; i < scrollableArea.ContentLayoutContainer.layoutItems.Count; i++) {
       tk2dUILayout layout = scrollableArea.ContentLayoutContainer.layoutItems[i].layout;
       if (itemLayout != layout) {
-        float deltaVolume = itemLayout.GetMaxBounds().y - itemLayout.GetMinBounds().y;
+        float deltaHeight = itemLayout.GetMaxBounds().y - itemLayout.GetMinBounds().y;
         // The header height is added only when this was the last collectible row, since the header
         // is removed as well.
         if (collectibleItemsCount == 0) {
-          deltaVolume += collectibleItemsHeader.GetMaxBounds().y - collectibleItemsHeader.GetMinBounds().y;
+          deltaHeight += collectibleItemsHeader.GetMaxBounds().y - collectibleItemsHeader.GetMinBounds().y;
         }
         // Each following row starts 0.1 s later. The last start time becomes the rebuild delay, so
         // three rows after the collected one give 1.3 s.
         maxDelay = 1 + 0.1f * (i - itemIndex);
-        layout.transform.DOLocalMove(new Vector3(0, deltaVolume, 0), 0.7f).SetRelative(true).SetDelay(1 + 0.1f * (i - itemIndex)).SetEase(Ease.OutSine);
+        layout.transform.DOLocalMove(new Vector3(0, deltaHeight, 0), 0.7f).SetRelative(true).SetDelay(1 + 0.1f * (i - itemIndex)).SetEase(Ease.OutSine);
       }
     }
 

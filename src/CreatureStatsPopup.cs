@@ -42,16 +42,16 @@ public class CreatureStatsPopup : MonoBehaviour
 		
 			if (justLeveledUp)
 			{
-				foreach (var abilityType in GameConfig.Instance.abilityConfigs)
+				foreach (var ability in GameConfig.Instance.abilityConfigs)
 				{
 					// Only the first ability whose minimum level matches the new level is
 					// animated.
-					if (UserState.CurrentPlayer.creatureLevel == abilityType.Value.minLevel)
+					if (UserState.CurrentPlayer.creatureLevel == ability.Value.minLevel)
 					{
-						GetComponentInChildren<BuffsBox>().PlayUnlockAnimation(abilityType.Key);
+						GetComponentInChildren<BuffsBox>().PlayUnlockAnimation(ability.Key);
 						Utils.DelayedCall(transform, 2.0f, () => {
 							GameObject abilityUnlockedPopup = (GameObject)Instantiate(Resources.Load("UI/AbilityUnlockedPopup"));
-							abilityUnlockedPopup.GetComponent<AbilityUnlockedPopup>().Show(abilityType.Key);
+							abilityUnlockedPopup.GetComponent<AbilityUnlockedPopup>().Show(ability.Key);
 						});
 						break;
 					}

@@ -172,17 +172,17 @@ public class SidebarItem : MonoBehaviour {
 		} else {
 			BuffStatus buffStatus = UserState.CurrentPlayer.GetBuff(buffType);
 			
-			string zero = string.Empty;
+			string usesOrTimeLeft = string.Empty;
 			// Use-counted buffs show a count such as "1 use" or "3 uses"; otherwise the remaining
 			// time is shown, clamped so it never goes below zero.
 			if (buffStatus.usesLeft > 0) {
-				zero = buffStatus.usesLeft + (buffStatus.usesLeft == 1 ? " use" : " uses");
+				usesOrTimeLeft = buffStatus.usesLeft + (buffStatus.usesLeft == 1 ? " use" : " uses");
 			} else {
 				int secondsLeft = Mathf.Max(0, buffStatus.expirationTime - GameState.Instance.EstimatedServerTime);
-				zero = Utils.SecondsToTimerString(secondsLeft, true);
+				usesOrTimeLeft = Utils.SecondsToTimerString(secondsLeft, true);
 			}
 			
-			text = string.Format("{0}{1}\n{2}{3} remaining", "^C024D71FF", UserState.CurrentPlayer.GetBuff(buffType).Description, "^c090f", zero);
+			text = string.Format("{0}{1}\n{2}{3} remaining", "^C024D71FF", UserState.CurrentPlayer.GetBuff(buffType).Description, "^c090f", usesOrTimeLeft);
 		}
 		
 		bubble.Find("BubbleText").GetComponent<tk2dTextMesh>().color = Color.white;
