@@ -111,11 +111,11 @@ public class UIManager : MonoBehaviour
         SideBar = sideBarHolder.AddComponent<SideBar>();
         SideBar.Show();
 
-        GameObject tmp = (GameObject)Instantiate(Resources.Load("UI/Overlay"));
-        tmp.transform.parent = transform;
+        GameObject overlayObject = (GameObject)Instantiate(Resources.Load("UI/Overlay"));
+        overlayObject.transform.parent = transform;
         // The overlay stays inactive until a modal popup or DisableUIInteractions turns it on.
-        tmp.SetActive(false);
-        overlay = tmp.GetComponent<Overlay>();
+        overlayObject.SetActive(false);
+        overlay = overlayObject.GetComponent<Overlay>();
     }
 
     private void Start()
@@ -466,9 +466,9 @@ public class UIManager : MonoBehaviour
         //Bring all text meshes to the modal layer
         tk2dTextMesh[] textMeshesPop
             = popup.GetComponentsInChildren<tk2dTextMesh>(true);
-        foreach (tk2dTextMesh textMeshesPop_i in textMeshesPop)
+        foreach (tk2dTextMesh textMeshPop in textMeshesPop)
         {
-            textMeshesPop_i.GetComponent<Renderer>().sortingLayerName
+            textMeshPop.GetComponent<Renderer>().sortingLayerName
                 = "Modal";
         }
 
@@ -772,12 +772,12 @@ public class UIManager : MonoBehaviour
 
     public void ShowPopupUnderlay(float duration = 0.5f)
     {
-        GameObject tmp = Instantiate(Resources.Load<GameObject>("UI/PopupUnderlay")) as GameObject;
-        tmp.GetComponent<tk2dSprite>().color = new Color(0, 0, 0, 0);
-        tmp.name = "PopupUnderlay";
-        tmp.transform.parent = transform;
+        GameObject underlay = Instantiate(Resources.Load<GameObject>("UI/PopupUnderlay")) as GameObject;
+        underlay.GetComponent<tk2dSprite>().color = new Color(0, 0, 0, 0);
+        underlay.name = "PopupUnderlay";
+        underlay.transform.parent = transform;
         // SetUpdate(true) lets the fade run even when Time.timeScale is 0.
-        tmp.GetComponent<tk2dSprite>().DOColor(new Color(0, 0, 0, 0.5f), duration).SetEase(Ease.OutExpo).SetUpdate(true);
+        underlay.GetComponent<tk2dSprite>().DOColor(new Color(0, 0, 0, 0.5f), duration).SetEase(Ease.OutExpo).SetUpdate(true);
     }
 
     public void HidePopupUnderlay()
@@ -792,8 +792,8 @@ public class UIManager : MonoBehaviour
         }
     }
 
-    public void SetActionBarAnimationCompleteOnboardingEventName(string evenName)
+    public void SetActionBarAnimationCompleteOnboardingEventName(string eventName)
     {
-        ActionBar.OnAnimationCompleteOnboardingEventName = evenName;
+        ActionBar.OnAnimationCompleteOnboardingEventName = eventName;
     }
 }

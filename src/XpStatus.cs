@@ -141,9 +141,9 @@ public partial class XpStatus : MonoBehaviour {
 			Percent = 0f;
 			UIManager.Instance.currentPlayerBar.xpBar.UpdateXpForLocalPlayer(false);
 
-			JSONObject l = response.ResponseData.GetObject("rewards");
+			JSONObject rewards = response.ResponseData.GetObject("rewards");
 			int rewardIndex = 0;
-			foreach(KeyValuePair<string, JSONValue> pair in l)
+			foreach(KeyValuePair<string, JSONValue> pair in rewards)
 			{
 				// Each reward key must match a ResourceType name exactly, or Enum.Parse throws and
 				// the remaining rewards are skipped.
