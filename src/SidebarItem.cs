@@ -43,10 +43,10 @@ public class SidebarItem : MonoBehaviour {
 		abilityButton = transform.GetComponent<tk2dUIItem>();
 		// Handlers are added, not replaced, so calling Init twice on one item would fire each
 		// click twice.
-		abilityButton.OnClick += new System.Action(OnClick);
+		abilityButton.OnClick += OnClick;
 		
 		activateButton = bubble.Find("ActivateButton").GetComponent<tk2dUIItem>();
-		activateButton.OnClick += new System.Action(OnActivateClicked);
+		activateButton.OnClick += OnActivateClicked;
 		
 		abilityActivationInitiated = false;
 		
@@ -61,7 +61,7 @@ public class SidebarItem : MonoBehaviour {
 		this.buffType = buffType;
 		
 		abilityButton = transform.GetComponent<tk2dUIItem>();
-		abilityButton.OnClick += new System.Action(OnClick);
+		abilityButton.OnClick += OnClick;
 		
 		transform.Find("Icons").Find(buffType.ToString()).gameObject.SetActive(true);
 	}
@@ -88,7 +88,7 @@ public class SidebarItem : MonoBehaviour {
 		// Checked again at click time because the state may have changed since the bubble was
 		// drawn.
 		if (UserState.CurrentPlayer.IsSpecialAbilityUnlocked(abilityType) && !UserState.CurrentPlayer.IsSpecialAbilityActive(abilityType)) {
-			Singleton<NetworkManager>.Instance.ActivateSpecialAbility(abilityType, new System.Action<NetworkResponse>(OnAbilityActivationComplete));
+			Singleton<NetworkManager>.Instance.ActivateSpecialAbility(abilityType, OnAbilityActivationComplete);
 			GameObject particle = (GameObject) Instantiate(Resources.Load("Raid/LevelUpParticle"));
 			particle.transform.parent = activateButton.transform.parent;
 			particle.transform.localPosition = activateButton.transform.localPosition;
@@ -172,17 +172,17 @@ public class SidebarItem : MonoBehaviour {
 		} else {
 			BuffStatus buffStatus = UserState.CurrentPlayer.GetBuff(buffType);
 			
-			string zero = string.Empty;
+			string usesOrTimeLeft = string.Empty;
 			// Use-counted buffs show a count such as "1 use" or "3 uses"; otherwise the remaining
 			// time is shown, clamped so it never goes below zero.
 			if (buffStatus.usesLeft > 0) {
-				zero = buffStatus.usesLeft + (buffStatus.usesLeft == 1 ? " use" : " uses");
+				usesOrTimeLeft = buffStatus.usesLeft + (buffStatus.usesLeft == 1 ? " use" : " uses");
 			} else {
 				int secondsLeft = Mathf.Max(0, buffStatus.expirationTime - GameState.Instance.EstimatedServerTime);
-				zero = Utils.SecondsToTimerString(secondsLeft, true);
+				usesOrTimeLeft = Utils.SecondsToTimerString(secondsLeft, true);
 			}
 			
-			text = string.Format("{0}{1}\n{2}{3} remaining", "^C024D71FF", UserState.CurrentPlayer.GetBuff(buffType).Description, "^c090f", zero);
+			text = string.Format("{0}{1}\n{2}{3} remaining", "^C024D71FF", UserState.CurrentPlayer.GetBuff(buffType).Description, "^c090f", usesOrTimeLeft);
 		}
 		
 		bubble.Find("BubbleText").GetComponent<tk2dTextMesh>().color = Color.white;
